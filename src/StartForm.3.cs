@@ -641,7 +641,7 @@ namespace CalneTia {
             // A missing or invalid input WAV resets the item through Clean.
             if (!StartForm.FileExists(StartForm.Conv.ConvWorkplacePath + AudioFile.inputFilePath)) {
                 AudioFile.Clean();
-            } else if (!StartForm.ValidWavFile(StartForm.Conv.ConvWorkplacePath + AudioFile.inputFilePath, false)) {
+            } else if (!this.ValidWavFile(StartForm.Conv.ConvWorkplacePath + AudioFile.inputFilePath, false)) {
                 AudioFile.Clean();
             } else {
                 AudioFile.inputFileSize = StartForm.GetFileSize(StartForm.Conv.ConvWorkplacePath + AudioFile.inputFilePath);
@@ -675,7 +675,7 @@ namespace CalneTia {
                     AudioFile.encodedFileSize = StartForm.GetFileSize(StartForm.Conv.ConvWorkplacePath + AudioFile.encodedFilePath);
                 // If the decoded file is missing or not a valid WAV, both the decoded and the
                 // encoded paths and sizes are reset.
-                if (StartForm.FileExists(StartForm.Conv.ConvWorkplacePath + AudioFile.decodedFilePath) && StartForm.ValidWavFile(StartForm.Conv.ConvWorkplacePath + AudioFile.decodedFilePath, false))
+                if (StartForm.FileExists(StartForm.Conv.ConvWorkplacePath + AudioFile.decodedFilePath) && this.ValidWavFile(StartForm.Conv.ConvWorkplacePath + AudioFile.decodedFilePath, false))
                     AudioFile.decodedFileSize = StartForm.GetFileSize(StartForm.Conv.ConvWorkplacePath + AudioFile.decodedFilePath);
                 else {
                     AudioFile.decodedFilePath = "";

@@ -279,7 +279,7 @@ namespace CalneTia {
         /// and using '/' separators. For example, base "C:\P\" and file "C:\P\_proj\a b.wav" give
         /// "_proj/a b.wav". If either path cannot be parsed, the user is told and "" is returned.
         /// </summary>
-        private string getRelativePath(string WorkspacePath, string FullPathFile) {
+        private static string getRelativePath(string WorkspacePath, string FullPathFile) {
             try {
               Uri filePathUri = new Uri(FullPathFile);
               Uri workspaceUri = new Uri(WorkspacePath);
@@ -298,7 +298,7 @@ namespace CalneTia {
         /// <summary>
         /// An empty or missing path counts as size 0.
         /// </summary>
-        private long GetFileSize(string File) {
+        private static long GetFileSize(string File) {
             if (File == "") return 0L;
             FileInfo Fs = new FileInfo(File);
             if(!Fs.Exists)return 0L;
@@ -308,7 +308,7 @@ namespace CalneTia {
         /// <summary>
         /// A path FileInfo rejects, such as one with invalid characters, counts as not existing.
         /// </summary>
-        private bool FileExists(string File) {
+        private static bool FileExists(string File) {
             if (File == "") return false;
             FileInfo Fs;
             try {
@@ -347,7 +347,7 @@ namespace CalneTia {
         /// <summary>
         /// Uses decimal kilobytes, truncated: 1500 gives "1 Kb", and exactly 1000 gives "1000 b".
         /// </summary>
-        public string GetSizeString(long FileSize) {
+        public static string GetSizeString(long FileSize) {
             if (FileSize == 0) return "0 Kb";
             if (FileSize > 1000)return (FileSize / 1000).ToString() + " Kb";
                 return FileSize.ToString() + " b";
@@ -357,7 +357,7 @@ namespace CalneTia {
         /// Assumes 16000 bytes per second, the only rate ValidWavFile accepts, and header bytes are
         /// counted too. For example, 1000000 bytes is 62 s, giving "01:02".
         /// </summary>
-        public string GetLengthString(long FileSize) {
+        public static string GetLengthString(long FileSize) {
             if (FileSize == 0) return "00:00";
             long seconds = (FileSize / 16000);
             long minutes = 0;
@@ -386,7 +386,7 @@ namespace CalneTia {
         /// and a folder, and a new project is created from the template.
         /// </summary>
         private bool SaveProject() {
-            if (MainDB.WorkspacePath.Contains("System\\Generic.xml")) {
+            if (MainDB.WorkspacePath.Contains(Path.Combine("System", "Generic.xml"))) {
                 NameQuery pequery = new NameQuery(m_ResourceManager.GetString("ProjectName"), m_ResourceManager.GetString("OK"), m_ResourceManager.GetString("CANCEL"));// Name of the query, text of the first button, text of the second button
                 
                 pequery.setFileName = new NameQuery.SetFileName(GetProjectName);
@@ -417,7 +417,7 @@ namespace CalneTia {
                     Di.CreateSubdirectory("_" + WorkspacePATH.Remove(WorkspacePATH.Length - 4));
                     FileInfo Fi = new FileInfo(Di.FullName + "\\" + WorkspacePATH);
                     // The resulting path must not land on the template itself.
-                    if (Fi.FullName.Contains("System\\Generic.xml")) {
+                    if (Fi.FullName.Contains(Path.Combine("System", "Generic.xml"))) {
                         MessageBox.Show(m_ResourceManager.GetString("NotAllowed"), m_ResourceManager.GetString("Attention"), MessageBoxButtons.OK, MessageBoxIcon.Stop);
                         return false;
                     }
@@ -433,8 +433,8 @@ namespace CalneTia {
 
                     CopyDir.Copy(sourcepath, targetpath);
                     // Both tabs now resolve relative file paths against the new workspace.
-                    Conv.ConvWorkplacePath = MainDB.WorkspacePath;
-                    Add.AddWorkplacePath = MainDB.WorkspacePath;
+                    Conv.ConvWorkplacePath = targetpath + "\\ConventionalConfig\\System\\";
+                    Add.AddWorkplacePath = targetpath + "\\AddressableConfig\\System\\";
                     MainDB.Save(MainDB.WorkspacePath);
                     Focus();
                     // Cleared after a save. The grid handlers set it on any user change.
@@ -464,7 +464,7 @@ namespace CalneTia {
         /// written as lowercase two-digit hex: nFiles 10 becomes "0a", and a value above 0xff loses
         /// its last digit. nFiles is written as given and is not checked against filelist.Count.
         /// </summary>
-        public void RecordConfigFile(String configFilename, String _VERSION, int _SILENCE_TONE, String _ID, int nFiles, ArrayList filelist) {
+        public static void RecordConfigFile(String configFilename, String _VERSION, int _SILENCE_TONE, String _ID, int nFiles, ArrayList filelist) {
             UnicodeEncoding UniCodeEnco = new UnicodeEncoding();
             FileStream fs;
             byte[] CR;

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Resources;
 using System.Text;
 using System.Windows.Forms;
-using TCanvas;
 using System.IO;
 using System.Collections.Generic;
 using System.Reflection;

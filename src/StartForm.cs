@@ -584,10 +584,10 @@ namespace CalneTia
                     bool tmp = true;
 
                     // Send a dummy packet
-                    usbMainInterface.QUANOMEXProtocol_SendDummy(dummy_src_len, ref dummy_src_ptr, dummy_dest_len, ref dummy_dest_ptr, num);
+                    usbMainInterface.GFEProtocol_SendDummy(dummy_src_len, ref dummy_src_ptr, dummy_dest_len, ref dummy_dest_ptr, num);
 
                     // Verify if it is a QUANOMEX device using the new fw.
-                    if (usbMainInterface.QUANOMEXProtocol_GetID(dummy_src_len, ref dummy_src_ptr, dummy_dest_len, ref dummy_dest_ptr, num))
+                    if (usbMainInterface.GFEProtocol_GetID(dummy_src_len, ref dummy_src_ptr, dummy_dest_len, ref dummy_dest_ptr, num))
                     {
                         byte[] V2_Id = { Convert.ToByte('G'), Convert.ToByte('C'), Convert.ToByte('F'), Convert.ToByte('G') };
 
