@@ -69,7 +69,7 @@ namespace CalneTia
         private void contentsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             if (helpfileP != null && !helpfileP.HasExited) return;
-            helpfileP = Process.Start("hh", Application.StartupPath + "\\Help.htm");
+            helpfileP = Process.Start("hh", "\"" + Path.Combine(Application.StartupPath, "Help.htm") + "\"");
         }
 
         private void aboutToolStripMenuItem1_Click(object sender, EventArgs e)
