@@ -180,6 +180,21 @@ namespace CalneTia
             programData.Save(AppDataFolder + "\\ProgramData.xml");
             updateSelectedLanguage();
             updateUI();
+            Conv.CheckedDevices = -1;
+            Add.CheckedDevices = -1;
+            RefreshDatagridViewUSBD();
+            UpdateConvUSB();
+            UpdateAddUSB();
+        }
+
+        /// <summary>
+        /// A message grid makes its rows anew when it first shows, losing the settings of its
+        /// unbound cells, so the family's shown language is loaded again.
+        /// </summary>
+        private void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (tabControl1.SelectedTab == tabPageConventional) tabControlConv_SelectedIndexChanged(sender, e);
+            else tabControlAdd_SelectedIndexChanged(sender, e);
         }
 
         private void tabControlConv_SelectedIndexChanged(object sender, EventArgs e)

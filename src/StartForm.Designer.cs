@@ -4,6 +4,24 @@ namespace CalneTia
     using System.Reflection;
     using System.Windows.Forms;
 
+    /// <summary>
+    /// The message grids. .NET's DataGridView raises CellValueChanged only when a value really
+    /// changes, Mono's on every write, so a handler that fills its own row again would call
+    /// itself without end: the writes that a CellValueChanged handler makes raise no event.
+    /// </summary>
+    public class MessageGridView : DataGridView
+    {
+        private bool raising;
+
+        protected override void OnCellValueChanged(DataGridViewCellEventArgs e)
+        {
+            if (raising) return;
+            raising = true;
+            try { base.OnCellValueChanged(e); }
+            finally { raising = false; }
+        }
+    }
+
     public partial class StartForm
     {
         private static Image ResourceImage(string name)
@@ -77,7 +95,7 @@ namespace CalneTia
             this.tabPage1 = new TabPage();
             this.tabPage2 = new TabPage();
             this.checkBoxDefaultConv = new CheckBox();
-            this.dataGridViewConv = new DataGridView();
+            this.dataGridViewConv = new MessageGridView();
             this.typeDataGridViewTextBoxColumn1 = new DataGridViewTextBoxColumn();
             this.fileDataGridViewTextBoxColumn1 = new DataGridViewTextBoxColumn();
             this.Search = new DataGridViewImageColumn();
@@ -112,7 +130,7 @@ namespace CalneTia
             this.tabPage11 = new TabPage();
             this.tabPage12 = new TabPage();
             this.checkBoxDefaultAdd = new CheckBox();
-            this.dataGridViewAdd = new DataGridView();
+            this.dataGridViewAdd = new MessageGridView();
             this.typeDataGridViewTextBoxColumn = new DataGridViewTextBoxColumn();
             this.fileDataGridViewTextBoxColumn = new DataGridViewTextBoxColumn();
             this.dataGridViewImageColumn1 = new DataGridViewImageColumn();
@@ -163,7 +181,7 @@ namespace CalneTia
             this.exitToolStripMenuItem.Text = "Exit";
             this.exitToolStripMenuItem.Click += new System.EventHandler(this.exitToolStripMenuItem_Click);
             this.SettingsToolStripMenuItem.Text = "Language";
-            this.SettingsToolStripMenuItem.DropDownItemClicked += new ToolStripItemClickedEventHandler(this.SettingsToolStripMenuItem_DropDownItemClicked);
+            this.SettingsToolStripMenuItem.DropDown.ItemClicked += new ToolStripItemClickedEventHandler(this.SettingsToolStripMenuItem_DropDownItemClicked);
             this.LanguagetoolStripComboBox1.Visible = false;
             this.helpToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { this.contentsToolStripMenuItem, this.toolStripSeparator7, this.aboutToolStripMenuItem1 });
             this.helpToolStripMenuItem.Text = "Help";
@@ -225,6 +243,7 @@ namespace CalneTia
             this.tabControl1.Dock = DockStyle.Fill;
             this.tabControl1.Controls.Add(this.tabPageAddressable);
             this.tabControl1.Controls.Add(this.tabPageConventional);
+            this.tabControl1.SelectedIndexChanged += new System.EventHandler(this.tabControl1_SelectedIndexChanged);
             this.tabPageAddressable.Text = "Addressable";
             this.tabPageAddressable.BackColor = Color.White;
             this.tabPageConventional.Text = "Conventional";

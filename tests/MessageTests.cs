@@ -67,20 +67,53 @@ namespace CalneTia.Tests
             }
         }
 
+        private static void Check(StartForm form, DataGridView grid, int column, int row)
+        {
+            grid.CurrentCell = grid[column, row];
+            grid[column, row].Value = true;
+            Ui.Call(form, "dataGridViewConv_CurrentCellDirtyStateChanged", grid, EventArgs.Empty);
+        }
+
         [Fact]
-        public void EncodedCheckWritesTheEncodedFilesAndCountsTheirSize()
+        public void RowSettingsChangeTheMessageAndTheToneRowStaysLocked()
         {
             string wav = Ui.Wav(Path.Combine(Ui.Folder(), "alarm.wav"), 2);
             using (StartForm form = Ui.Start())
             {
                 Import(form, Conv, ConvClick, 1, wav);
                 DataGridView grid = Ui.Get<DataGridView>(form, Conv);
-                grid.CurrentCell = grid[7, 1];
-                grid[7, 1].Value = true;
-                Ui.Call(form, "dataGridViewConv_CurrentCellDirtyStateChanged", grid, EventArgs.Empty);
+                DB.SounderConfig.SoundItem[] files = Ui.Static<DB.SounderConfig>("ConvConfig").Files;
+                Check(form, grid, 7, 1);
                 Assert.Equal("8 Kb", grid[8, 1].Value);
                 Assert.True(File.Exists(ConvFolder + "alarm.adp"));
                 Assert.True(File.Exists(ConvFolder + "alarm_dec.wav"));
+                Check(form, grid, 5, 1);
+                Assert.True(files[1].PlayTone);
+                Check(form, grid, 5, 0);
+                Check(form, grid, 7, 0);
+                Assert.False(files[0].PlayTone || files[0].Encoded);
+                grid.CurrentCell = grid[6, 1];
+                grid[6, 1].Value = "2";
+                Ui.Call(form, "dataGridViewConv_CurrentCellDirtyStateChanged", grid, EventArgs.Empty);
+                Assert.Equal(1, files[1].Repeat);
+            }
+        }
+
+        [Fact]
+        public void TypedFileNameIsTakenOnlyWhenTheFileIsInTheProject()
+        {
+            string folder = Ui.Folder();
+            using (StartForm form = Ui.Start())
+            {
+                Import(form, Conv, ConvClick, 1, Ui.Wav(Path.Combine(folder, "one.wav"), 1));
+                Import(form, Conv, ConvClick, 2, Ui.Wav(Path.Combine(folder, "two.wav"), 2));
+                DataGridView grid = Ui.Get<DataGridView>(form, Conv);
+                grid.CurrentCell = grid[1, 2];
+                grid[1, 2].Value = "one.wav";
+                Assert.Equal("00:01", grid[4, 2].Value);
+                grid[1, 2].Value = "missing.wav";
+                Assert.Equal("", grid[1, 2].Value);
+                Assert.Equal("", Ui.Static<DB.SounderConfig>("ConvConfig").Files[2].inputFilePath);
             }
         }
 

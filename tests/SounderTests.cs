@@ -105,7 +105,12 @@ namespace CalneTia.Tests
             using (StartForm form = Ui.Start())
             {
                 Import(form, 1, Ui.Wav(Path.Combine(Ui.Folder(), "fire.wav"), 1));
-                Ui.Call(form, "_Set_UID_VERSION_PATH", 1, 2, hex);
+                Ui.Answer(f =>
+                {
+                    Ui.Controls(f).OfType<TextBox>().First().Text = hex;
+                    Ui.Controls(f).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                });
+                Ui.Call(form, "generateINH32ToolStripMenuItem_Click", null, EventArgs.Empty);
                 string[] lines = File.ReadAllLines(hex);
                 Assert.Equal(":020000040000fa", lines[0]);
                 Assert.StartsWith(":20000000235672303", lines[1]);
