@@ -13,8 +13,7 @@ namespace CalneTia.Tests
         {
             using (StartForm form = Ui.Start())
             {
-                Ui.Answer(Ui.Pick(Ui.Wav(Path.Combine(Ui.Folder(), "alarm.wav"), 3)));
-                Ui.Click(form, "dataGridViewConv", "dataGridViewConv_CellContentClick", 2, 1);
+                Ui.Import(form, 1, Ui.Wav(Path.Combine(Ui.Folder(), "alarm.wav"), 3));
                 Ui.Answer(f =>
                 {
                     Edit edit = (Edit)f;

@@ -19,8 +19,7 @@ namespace CalneTia.Tests
                 TabControl tabs = Ui.Get<TabControl>(form, "tabControlConv");
                 DataGridView grid = Ui.Get<DataGridView>(form, "dataGridViewConv");
                 tabs.SelectedIndex = 1;
-                Ui.Answer(Ui.Pick(Ui.Wav(Path.Combine(Ui.Folder(), "second.wav"), 1)));
-                Ui.Click(form, "dataGridViewConv", "dataGridViewConv_CellContentClick", 2, 1);
+                Ui.Import(form, 1, Ui.Wav(Path.Combine(Ui.Folder(), "second.wav"), 1));
                 tabs.SelectedIndex = 3;
                 Assert.Equal("", grid[1, 1].Value);
                 tabs.SelectedIndex = 1;

@@ -13,12 +13,6 @@ namespace CalneTia.Tests
 
         private static string ConvFolder { get { return Ui.Get<StartForm.Conventional>(typeof(StartForm), "Conv").ConvWorkplacePath; } }
 
-        private static void Import(StartForm form, string grid, string handler, int row, string wav)
-        {
-            Ui.Answer(Ui.Pick(wav));
-            Ui.Click(form, grid, handler, 2, row);
-        }
-
         private static bool ShowsStop(object image)
         {
             return ((Bitmap)image).GetPixel(8, 8).R > 128;
@@ -31,7 +25,7 @@ namespace CalneTia.Tests
             using (StartForm form = Ui.Start())
             {
                 Label percent = Ui.Get<Label>(form, "labelPercentAdd");
-                Import(form, "dataGridViewAdd", "dataGridViewAdd_CellContentClick", 3, wav);
+                Ui.Import(form, 3, wav, "dataGridViewAdd", "dataGridViewAdd_CellContentClick");
                 DataGridView grid = Ui.Get<DataGridView>(form, "dataGridViewAdd");
                 Assert.Equal("fire.wav", grid[1, 3].Value);
                 Assert.Equal("00:02", grid[4, 3].Value);
@@ -48,7 +42,7 @@ namespace CalneTia.Tests
             string wav = Ui.Wav(Path.Combine(Ui.Folder(), "beep.wav"), 0.5, amplitude: 0.2);
             using (StartForm form = Ui.Start())
             {
-                Import(form, Conv, ConvClick, 0, wav);
+                Ui.Import(form, 0, wav);
                 Assert.Equal("USER_TONE.WAV", Ui.Get<DataGridView>(form, Conv)[1, 0].Value);
                 Assert.Equal(100, new ADPCMCodec("").GetNormalization(ConvFolder + "USER_TONE.WAV"));
             }
@@ -60,7 +54,7 @@ namespace CalneTia.Tests
             string wav = Ui.Wav(Path.Combine(Ui.Folder(), "cd.wav"), 0.5, 44100);
             using (StartForm form = Ui.Start())
             {
-                Import(form, Conv, ConvClick, 1, wav);
+                Ui.Import(form, 1, wav);
                 Assert.Contains("8000 Hz", string.Join("|", Ui.Messages));
                 Assert.Equal("", Ui.Get<DataGridView>(form, Conv)[1, 1].Value);
                 Assert.False(File.Exists(ConvFolder + "cd.wav"));
@@ -80,7 +74,7 @@ namespace CalneTia.Tests
             string wav = Ui.Wav(Path.Combine(Ui.Folder(), "alarm.wav"), 2);
             using (StartForm form = Ui.Start())
             {
-                Import(form, Conv, ConvClick, 1, wav);
+                Ui.Import(form, 1, wav);
                 DataGridView grid = Ui.Get<DataGridView>(form, Conv);
                 DB.SounderConfig.SoundItem[] files = Ui.Static<DB.SounderConfig>("ConvConfig").Files;
                 Check(form, grid, 7, 1);
@@ -105,8 +99,8 @@ namespace CalneTia.Tests
             string folder = Ui.Folder();
             using (StartForm form = Ui.Start())
             {
-                Import(form, Conv, ConvClick, 1, Ui.Wav(Path.Combine(folder, "one.wav"), 1));
-                Import(form, Conv, ConvClick, 2, Ui.Wav(Path.Combine(folder, "two.wav"), 2));
+                Ui.Import(form, 1, Ui.Wav(Path.Combine(folder, "one.wav"), 1));
+                Ui.Import(form, 2, Ui.Wav(Path.Combine(folder, "two.wav"), 2));
                 DataGridView grid = Ui.Get<DataGridView>(form, Conv);
                 grid.CurrentCell = grid[1, 2];
                 grid[1, 2].Value = "one.wav";
@@ -123,8 +117,8 @@ namespace CalneTia.Tests
             string folder = Ui.Folder();
             using (StartForm form = Ui.Start())
             {
-                Import(form, Conv, ConvClick, 0, Ui.Wav(Path.Combine(folder, "t.wav"), 0.5));
-                Import(form, Conv, ConvClick, 2, Ui.Wav(Path.Combine(folder, "pre.wav"), 0.5));
+                Ui.Import(form, 0, Ui.Wav(Path.Combine(folder, "t.wav"), 0.5));
+                Ui.Import(form, 2, Ui.Wav(Path.Combine(folder, "pre.wav"), 0.5));
                 DataGridView grid = Ui.Get<DataGridView>(form, Conv);
                 foreach (int row in new[] { 2, 0 })
                 {
@@ -146,9 +140,9 @@ namespace CalneTia.Tests
             {
                 Ui.Call(form, "timer1_Tick", null, EventArgs.Empty);
                 DataGridView grid = Ui.Get<DataGridView>(form, Conv);
-                Import(form, Conv, ConvClick, 1, Ui.Wav(Path.Combine(folder, "long.wav"), 40));
+                Ui.Import(form, 1, Ui.Wav(Path.Combine(folder, "long.wav"), 40));
                 Assert.Equal(true, grid[7, 1].Value);
-                Import(form, Conv, ConvClick, 2, Ui.Wav(Path.Combine(folder, "longer.wav"), 100));
+                Ui.Import(form, 2, Ui.Wav(Path.Combine(folder, "longer.wav"), 100));
                 Assert.Contains("do not fit", string.Join("|", Ui.Messages));
                 Assert.Equal("", grid[1, 2].Value);
             }
@@ -159,7 +153,7 @@ namespace CalneTia.Tests
         {
             using (StartForm form = Ui.Start())
             {
-                Import(form, Conv, ConvClick, 1, Ui.Wav(Path.Combine(Ui.Folder(), "long.wav"), 3));
+                Ui.Import(form, 1, Ui.Wav(Path.Combine(Ui.Folder(), "long.wav"), 3));
                 DataGridView grid = Ui.Get<DataGridView>(form, Conv);
                 bool stopShown = false;
                 Timer second = new Timer { Interval = 300 };

@@ -8,12 +8,6 @@ namespace CalneTia.Tests
 {
     public class ProjectTests
     {
-        private static void Import(StartForm form, int row, string wav)
-        {
-            Ui.Answer(Ui.Pick(wav));
-            Ui.Click(form, "dataGridViewConv", "dataGridViewConv_CellContentClick", 2, row);
-        }
-
         [Fact]
         public void SavedProjectOpensWithTheSameMessagesAndTheTemplateStays()
         {
@@ -21,7 +15,7 @@ namespace CalneTia.Tests
             File.Delete(Ui.AppData + "/System/Generic.xml");
             using (StartForm form = Ui.Start())
             {
-                Import(form, 1, Ui.Wav(Path.Combine(folder, "evacuate.wav"), 1.5));
+                Ui.Import(form, 1, Ui.Wav(Path.Combine(folder, "evacuate.wav"), 1.5));
                 Ui.Answer(Ui.Type("Site1"), Ui.Folder(folder));
                 Ui.Call(form, "toolStripMenuItemSaveAs_Click", null, EventArgs.Empty);
                 Assert.True(File.Exists(Path.Combine(folder, "Site1", "Site1.xml")));
@@ -72,7 +66,7 @@ namespace CalneTia.Tests
         {
             using (StartForm form = Ui.Start())
             {
-                Import(form, 1, Ui.Wav(Path.Combine(Ui.Folder(), "a.wav"), 0.5));
+                Ui.Import(form, 1, Ui.Wav(Path.Combine(Ui.Folder(), "a.wav"), 0.5));
                 Ui.Answer(Ui.Reply(DialogResult.Cancel));
                 Ui.Call(form, "exitToolStripMenuItem_Click", null, EventArgs.Empty);
                 Assert.False(form.IsDisposed);

@@ -10,12 +10,6 @@ namespace CalneTia.Tests
 {
     public class SounderTests
     {
-        private static void Import(StartForm form, int row, string wav)
-        {
-            Ui.Answer(Ui.Pick(wav));
-            Ui.Click(form, "dataGridViewConv", "dataGridViewConv_CellContentClick", 2, row);
-        }
-
         private static DB.USBDevice[] Plugged { get { return Ui.Static<DB>("MainDB").PluggedSounders; } }
 
         [Fact]
@@ -66,7 +60,7 @@ namespace CalneTia.Tests
             {
                 Ui.Call(form, "timer1_Tick", null, EventArgs.Empty);
                 string wav = Ui.Wav(Path.Combine(Ui.Folder(), "fire.wav"), 1);
-                Import(form, 1, wav);
+                Ui.Import(form, 1, wav);
                 Ui.Call(form, "buttonLoadConv_Click", null, EventArgs.Empty);
                 byte[] memory = File.ReadAllBytes(Path.Combine(sounders, "conventional", "memory.bin"));
                 string config = File.ReadAllText(Ui.Get<StartForm.Conventional>(typeof(StartForm), "Conv").ConvWorkplacePath + "configOUT1.cfg");
@@ -87,7 +81,7 @@ namespace CalneTia.Tests
             using (StartForm form = Ui.Start(Ui.Sounders("02", "01")))
             {
                 Ui.Call(form, "timer1_Tick", null, EventArgs.Empty);
-                Import(form, 1, Ui.Wav(Path.Combine(Ui.Folder(), "long.wav"), 40));
+                Ui.Import(form, 1, Ui.Wav(Path.Combine(Ui.Folder(), "long.wav"), 40));
                 Ui.Call(form, "buttonLoadConv_Click", null, EventArgs.Empty);
                 Assert.Contains("exceed the sounder memory of 500 KBytes", string.Join("|", Ui.Messages));
                 Ui.Click(form, "USBDataGridView_Add", "USBDataGridView_Add_CellContentClick", 1, 0);
@@ -104,7 +98,7 @@ namespace CalneTia.Tests
             string hex = Path.Combine(Ui.Folder(), "sounder.hex");
             using (StartForm form = Ui.Start())
             {
-                Import(form, 1, Ui.Wav(Path.Combine(Ui.Folder(), "fire.wav"), 1));
+                Ui.Import(form, 1, Ui.Wav(Path.Combine(Ui.Folder(), "fire.wav"), 1));
                 Ui.Answer(f =>
                 {
                     Ui.Controls(f).OfType<TextBox>().First().Text = hex;

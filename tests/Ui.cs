@@ -147,6 +147,13 @@ namespace CalneTia.Tests
             Call(form, handler, view, new DataGridViewCellEventArgs(column, row));
         }
 
+        /// <summary>Imports the WAV file into a message row through the grid's search column.</summary>
+        public static void Import(StartForm form, int row, string wav, string grid = "dataGridViewConv", string handler = "dataGridViewConv_CellContentClick")
+        {
+            Answer(Pick(wav));
+            Click(form, grid, handler, 2, row);
+        }
+
         /// <summary>A new empty folder under the temporary folder.</summary>
         public static string Folder()
         {
