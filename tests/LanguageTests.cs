@@ -101,5 +101,15 @@ namespace CalneTia.Tests
                 Assert.Empty(Process.GetProcessesByName("hh"));
             }
         }
+
+        [Fact]
+        public void AboutShowsTheProductNameAndVersion()
+        {
+            using (StartForm form = Ui.Start())
+            {
+                Ui.Call(form, "aboutToolStripMenuItem1_Click", null, EventArgs.Empty);
+                Assert.Equal("LOADER 1.0.0.0", Ui.Messages.Single());
+            }
+        }
     }
 }

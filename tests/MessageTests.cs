@@ -171,5 +171,27 @@ namespace CalneTia.Tests
                 Assert.False(ShowsStop(grid[9, 1].Value));
             }
         }
+
+        [Fact]
+        public void PlayAllPlaysUntilASecondClickStopsIt()
+        {
+            using (StartForm form = Ui.Start())
+            {
+                Ui.Import(form, 1, Ui.Wav(Path.Combine(Ui.Folder(), "alarm.wav"), 0.5));
+                Button play = Ui.Get<Button>(form, "buttonPlayConv");
+                bool stopShown = false;
+                Timer second = new Timer { Interval = 1200 };
+                second.Tick += delegate
+                {
+                    second.Stop();
+                    stopShown = ShowsStop(play.Image) && Ui.Static<Player>("MainPlayer").IsPlaying();
+                    Ui.Call(form, "buttonPlayConv_Click", play, EventArgs.Empty);
+                };
+                second.Start();
+                Ui.Call(form, "buttonPlayConv_Click", play, EventArgs.Empty);
+                Assert.True(stopShown);
+                Assert.False(ShowsStop(play.Image));
+            }
+        }
     }
 }
