@@ -21,6 +21,9 @@ namespace CalneTia.Tests
                 Assert.True(File.Exists(Path.Combine(folder, "Site1", "Site1.xml")));
                 Assert.True(File.Exists(Path.Combine(folder, "Site1", "_Site1", "ConventionalConfig", "System", "evacuate.wav")));
                 Assert.False(File.Exists(Ui.AppData + "/System/Generic.xml"));
+                Ui.Import(form, 2, Ui.Wav(Path.Combine(folder, "later.wav"), 1));
+                Assert.True(File.Exists(Path.Combine(folder, "Site1", "_Site1", "ConventionalConfig", "System", "later.wav")));
+                Ui.Answer(Ui.Reply(DialogResult.No));
 
                 Ui.Call(form, "newToolStripMenuItem_Click", null, EventArgs.Empty);
                 DataGridView grid = Ui.Get<DataGridView>(form, "dataGridViewConv");
