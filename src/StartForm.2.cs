@@ -715,6 +715,7 @@ namespace CalneTia
                         buttonLoadConv.Text = m_ResourceManager.GetString( "ButtonLoad" );
                         buttonLoadConv.Enabled = true;
                         Conv.AllowUpdates = true;
+                        timer1.Enabled = true;
                         return;
                     }
                 }
@@ -800,6 +801,7 @@ namespace CalneTia
                 buttonLoadConv.Text = m_ResourceManager.GetString( "ButtonLoad" );
                 buttonLoadConv.Enabled = true;
                 Conv.AllowUpdates = true;
+                timer1.Enabled = true;
                 return;
             }
             // The UI thread waits for every loader while pumping messages. Re-entry is held off

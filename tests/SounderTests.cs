@@ -84,6 +84,7 @@ namespace CalneTia.Tests
                 Ui.Import(form, 1, Ui.Wav(Path.Combine(Ui.Folder(), "long.wav"), 40));
                 Ui.Call(form, "buttonLoadConv_Click", null, EventArgs.Empty);
                 Assert.Contains("exceed the sounder memory of 500 KBytes", string.Join("|", Ui.Messages));
+                Assert.True(Ui.Get<Timer>(form, "timer1").Enabled);
                 Ui.Click(form, "USBDataGridView_Add", "USBDataGridView_Add_CellContentClick", 1, 0);
                 Ui.Call(form, "buttonLoadAdd_Click", null, EventArgs.Empty);
                 Assert.Contains("Check at least one", string.Join("|", Ui.Messages));
