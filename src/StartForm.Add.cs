@@ -573,7 +573,7 @@ namespace CalneTia{
             // itself.
             for (short i = 0; i < comboCell.Items.Count; i++)
             {
-                if (comboCell.FormattedValue.Equals(comboCell.Items[i]))
+                if (comboCell.EditedFormattedValue.Equals(comboCell.Items[i]))
                 {
                     try
                     {

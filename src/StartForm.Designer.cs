@@ -8,10 +8,33 @@ namespace CalneTia
     /// The message grids. .NET's DataGridView raises CellValueChanged only when a value really
     /// changes, Mono's on every write, so a handler that fills its own row again would call
     /// itself without end: the writes that a CellValueChanged handler makes raise no event.
+    /// Mono never raises CurrentCellDirtyStateChanged: it is raised here where .NET raises it,
+    /// on a click that toggles a check box cell and on a pick in a combo box cell's list.
     /// </summary>
     public class MessageGridView : DataGridView
     {
         private bool raising;
+
+        protected override void OnCellContentClick(DataGridViewCellEventArgs e)
+        {
+            base.OnCellContentClick(e);
+            if (e.RowIndex >= 0 && this[e.ColumnIndex, e.RowIndex] is DataGridViewCheckBoxCell && !this[e.ColumnIndex, e.RowIndex].ReadOnly)
+                OnCurrentCellDirtyStateChanged(System.EventArgs.Empty);
+        }
+
+        protected override void OnEditingControlShowing(DataGridViewEditingControlShowingEventArgs e)
+        {
+            base.OnEditingControlShowing(e);
+            ComboBox combo = e.Control as ComboBox;
+            if (combo == null) return;
+            combo.SelectionChangeCommitted -= ComboBox_SelectionChangeCommitted;
+            combo.SelectionChangeCommitted += ComboBox_SelectionChangeCommitted;
+        }
+
+        private void ComboBox_SelectionChangeCommitted(object sender, System.EventArgs e)
+        {
+            OnCurrentCellDirtyStateChanged(e);
+        }
 
         protected override void OnCellValueChanged(DataGridViewCellEventArgs e)
         {

@@ -61,11 +61,21 @@ namespace CalneTia.Tests
             }
         }
 
-        private static void Check(StartForm form, DataGridView grid, int column, int row)
+        /// <summary>A click on a check box cell, as the grid raises it.</summary>
+        private static void Check(DataGridView grid, int column, int row)
         {
             grid.CurrentCell = grid[column, row];
-            grid[column, row].Value = true;
-            Ui.Call(form, "dataGridViewConv_CurrentCellDirtyStateChanged", grid, EventArgs.Empty);
+            Ui.Call(grid, "OnCellContentClick", new DataGridViewCellEventArgs(column, row));
+        }
+
+        /// <summary>A pick in the list of a Repeat cell, as its combo box commits it.</summary>
+        private static void PickRepeat(DataGridView grid, int row, int index)
+        {
+            grid.CurrentCell = grid[6, row];
+            grid.BeginEdit(false);
+            ComboBox combo = (ComboBox)grid.EditingControl;
+            combo.SelectedIndex = index;
+            Ui.Call(combo, "OnSelectionChangeCommitted", EventArgs.Empty);
         }
 
         [Fact]
@@ -77,19 +87,20 @@ namespace CalneTia.Tests
                 Ui.Import(form, 1, wav);
                 DataGridView grid = Ui.Get<DataGridView>(form, Conv);
                 DB.SounderConfig.SoundItem[] files = Ui.Static<DB.SounderConfig>("ConvConfig").Files;
-                Check(form, grid, 7, 1);
+                Check(grid, 7, 1);
                 Assert.Equal("8 Kb", grid[8, 1].Value);
                 Assert.True(File.Exists(ConvFolder + "alarm.adp"));
                 Assert.True(File.Exists(ConvFolder + "alarm_dec.wav"));
-                Check(form, grid, 5, 1);
+                Check(grid, 5, 1);
                 Assert.True(files[1].PlayTone);
-                Check(form, grid, 5, 0);
-                Check(form, grid, 7, 0);
+                Check(grid, 5, 0);
+                Check(grid, 7, 0);
                 Assert.False(files[0].PlayTone || files[0].Encoded);
-                grid.CurrentCell = grid[6, 1];
-                grid[6, 1].Value = "2";
-                Ui.Call(form, "dataGridViewConv_CurrentCellDirtyStateChanged", grid, EventArgs.Empty);
-                Assert.Equal(1, files[1].Repeat);
+                PickRepeat(grid, 1, 2);
+                Assert.Equal(2, files[1].Repeat);
+                DataGridView addGrid = Ui.Get<DataGridView>(form, "dataGridViewAdd");
+                PickRepeat(addGrid, 1, 2);
+                Assert.Equal(2, Ui.Static<DB.SounderConfig>("AddConfig").Files[1].Repeat);
             }
         }
 
