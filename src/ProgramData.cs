@@ -54,10 +54,14 @@ namespace CalneTia
 
     public static class CopyDir
     {
-        /// <summary>Copies the folder source into target with all its files and subfolders.</summary>
+        /// <summary>
+        /// Copies the folder source into target with all its files and subfolders; nothing when
+        /// they are one folder (Save As under the open project's own name and folder).
+        /// </summary>
         public static void Copy(string source, string target)
         {
             DirectoryInfo from = new DirectoryInfo(source);
+            if (from.FullName == new DirectoryInfo(target).FullName) return;
             Directory.CreateDirectory(target);
             foreach (FileInfo file in from.GetFiles())
             {

@@ -383,10 +383,11 @@ namespace CalneTia {
 
         /// <summary>
         /// The System\Generic.xml template is never saved in place. The user is asked for a name
-        /// and a folder, and a new project is created from the template.
+        /// and a folder, and a new project is created from the template. Save As (asNewProject)
+        /// does the same for any open project, which is copied with its sounds.
         /// </summary>
-        private bool SaveProject() {
-            if (MainDB.WorkspacePath.Contains(Path.Combine("System", "Generic.xml"))) {
+        private bool SaveProject(bool asNewProject = false) {
+            if (asNewProject || MainDB.WorkspacePath.Contains(Path.Combine("System", "Generic.xml"))) {
                 NameQuery pequery = new NameQuery(m_ResourceManager.GetString("ProjectName"), m_ResourceManager.GetString("OK"), m_ResourceManager.GetString("CANCEL"));// Name of the query, text of the first button, text of the second button
                 
                 pequery.setFileName = new NameQuery.SetFileName(GetProjectName);
@@ -402,6 +403,7 @@ namespace CalneTia {
                 UnBlockAll();
 
                 if ((pequery == null) || (pequery.path.Equals(""))) {
+                    WorkspacePATH = MainDB.WorkspacePath;
                     return false;
                 }
                 #region  Create Files and Directories
@@ -442,6 +444,7 @@ namespace CalneTia {
                     Conv.HasBeenClicked = false;
                 }
                 else {
+                    WorkspacePATH = MainDB.WorkspacePath;
                     updateUI();
                     return false;
                 }

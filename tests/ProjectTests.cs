@@ -40,13 +40,40 @@ namespace CalneTia.Tests
         }
 
         [Fact]
+        public void SaveAsMakesASecondProjectAndLeavesTheFirst()
+        {
+            string folder = Ui.Folder();
+            using (StartForm form = Ui.Start())
+            {
+                Ui.Import(form, 1, Ui.Wav(Path.Combine(folder, "evacuate.wav"), 1));
+                Ui.Answer(Ui.Type("One"), Ui.Folder(folder));
+                Ui.Call(form, "toolStripMenuItemSave_Click", null, EventArgs.Empty);
+                string one = File.ReadAllText(Path.Combine(folder, "One", "One.xml"));
+                Ui.Import(form, 2, Ui.Wav(Path.Combine(folder, "later.wav"), 1));
+                Ui.Answer(Ui.Type("Two"), Ui.Folder(folder));
+                Ui.Call(form, "toolStripMenuItemSaveAs_Click", null, EventArgs.Empty);
+                Assert.EndsWith("Two.xml", form.Text);
+                Assert.Contains("later.wav", File.ReadAllText(Path.Combine(folder, "Two", "Two.xml")));
+                string sounds = Path.Combine(folder, "Two", "_Two", "ConventionalConfig", "System");
+                Assert.True(File.Exists(Path.Combine(sounds, "evacuate.wav")) && File.Exists(Path.Combine(sounds, "later.wav")));
+                Assert.Equal(one, File.ReadAllText(Path.Combine(folder, "One", "One.xml")));
+                Ui.Answer(Ui.Type("Two"), Ui.Folder(folder));
+                Ui.Call(form, "toolStripMenuItemSaveAs_Click", null, EventArgs.Empty);
+                Assert.Equal(16044, new FileInfo(Path.Combine(sounds, "later.wav")).Length);
+                Ui.Answer(Ui.Type("Three"), Ui.Reply(DialogResult.Cancel));
+                Ui.Call(form, "toolStripMenuItemSaveAs_Click", null, EventArgs.Empty);
+                Assert.EndsWith("Two.xml", form.Text);
+            }
+        }
+
+        [Fact]
         public void CancelInTheNameDialogSavesNothing()
         {
             File.Delete(Ui.AppData + "/System/Generic.xml");
             using (StartForm form = Ui.Start())
             {
                 Ui.Answer(f => Ui.Controls(f).OfType<Button>().Last().PerformClick());
-                Assert.False((bool)Ui.Call(form, "SaveProject"));
+                Assert.False((bool)Ui.Call(form, "SaveProject", false));
                 Assert.False(File.Exists(Ui.AppData + "/System/Generic.xml"));
             }
         }
