@@ -18,8 +18,8 @@ namespace CalneTia
         protected override void OnCellContentClick(DataGridViewCellEventArgs e)
         {
             base.OnCellContentClick(e);
-            if (e.RowIndex >= 0 && this[e.ColumnIndex, e.RowIndex] is DataGridViewCheckBoxCell && !this[e.ColumnIndex, e.RowIndex].ReadOnly)
-                OnCurrentCellDirtyStateChanged(System.EventArgs.Empty);
+            DataGridViewCheckBoxCell cell = e.RowIndex >= 0 ? this[e.ColumnIndex, e.RowIndex] as DataGridViewCheckBoxCell : null;
+            if (cell != null && !cell.ReadOnly) OnCurrentCellDirtyStateChanged(System.EventArgs.Empty);
         }
 
         protected override void OnEditingControlShowing(DataGridViewEditingControlShowingEventArgs e)
