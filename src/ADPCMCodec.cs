@@ -37,19 +37,14 @@ namespace CalneTia
             decodedFile = File.Exists(Path.Combine(folder, name + "_dec.wav")) ? Path.Combine(folder, name + "_dec.wav") : "";
         }
 
-        /// <summary>
-        /// Encodes the WAV file and decodes it back. The files go to the System folder beside it,
-        /// where its normalised copy is taken from when there is one.
-        /// </summary>
+        /// <summary>Encodes the WAV file and decodes it back, into two files beside it.</summary>
         public void EncodeFile(string wavFile)
         {
             string folder = Path.GetDirectoryName(wavFile);
-            string name = Path.GetFileName(wavFile);
-            if (Directory.Exists(Path.Combine(folder, "System"))) folder = Path.Combine(folder, "System");
-            string source = File.Exists(Path.Combine(folder, name)) ? Path.Combine(folder, name) : wavFile;
-            byte[] encoded = Encode(Wave.ReadSamples(source));
-            encodedFilePath = Path.Combine(folder, Path.GetFileNameWithoutExtension(name) + ".adp");
-            decodedFilePath = Path.Combine(folder, Path.GetFileNameWithoutExtension(name) + "_dec.wav");
+            string name = Path.GetFileNameWithoutExtension(wavFile);
+            byte[] encoded = Encode(Wave.ReadSamples(wavFile));
+            encodedFilePath = Path.Combine(folder, name + ".adp");
+            decodedFilePath = Path.Combine(folder, name + "_dec.wav");
             File.WriteAllBytes(encodedFilePath, encoded);
             Wave.Write(decodedFilePath, Decode(encoded));
         }

@@ -82,7 +82,7 @@ namespace CalneTia
 
             if ( ResultClear.Equals( DialogResult.OK ) )
             {
-                for ( int i = 0; i < tabControlConv.TabCount; i++ )
+                for ( int i = 0; i < ( selectedType.Equals( "Addressable" ) ? tabControlAdd.TabCount : tabControlConv.TabCount ); i++ )
                 {
                     if ( selectedType.Equals( "Conventional" ) )
                     {
@@ -251,7 +251,7 @@ namespace CalneTia
                         // Only raw sample data is rewritten here. Encoded files are copied
                         // unchanged. Each little-endian 16-bit value has 0x7FFF added with short
                         // wrap-around, e.g. sample 0 becomes 0x7FFF, stored as FF 7F.
-                        for ( int pos = 0; pos < iFilelen - 2; pos = pos + 2 )
+                        for ( int pos = 0; pos <= iFilelen - 2; pos = pos + 2 )
                         {
                             wavsample = ( short ) ( ( tempBuffer[ pos ] | ( tempBuffer[ pos + 1 ] << 8 ) ) );
                             wavsample += 0x7FFF;
@@ -700,11 +700,11 @@ namespace CalneTia
                 DB.USBDevice _USB = MainDB.PluggedSounders[ deviceIndex ];
 				for ( int i = 0; i < VersionsDB.VersionTable.Length; i++ )
 				{                    
-					// DeviceVersion is parsed as base 8, and version n is checked against
-					// VersionTable[n - 1], e.g. "12" is 10 and uses entry 9. A table memory equal
+					// DeviceVersion is parsed as base 16, and version n is checked against
+					// VersionTable[n - 1], e.g. "0a" is 10 and uses entry 9. A table memory equal
 					// to TotalSize already counts as exceeded. The load stops for every device,
 					// not just the one reported.
-					if ( Convert.ToInt32( _USB.DeviceVersion, 8 ).Equals( i + 1 ) && VersionsDB.VersionTable[ i ].Memory <= ConvConfig.TotalSize)
+					if ( Convert.ToInt32( _USB.DeviceVersion, 16 ).Equals( i + 1 ) && VersionsDB.VersionTable[ i ].Memory <= ConvConfig.TotalSize)
 					{
                         System.Windows.Forms.MessageBox.Show(m_ResourceManager.GetString("DeviceID") +
                         " " + _USB.USBDeviceID.ToString() + " " +
@@ -787,8 +787,8 @@ namespace CalneTia
                     // i1 counts only the started threads, so it is the index of the thread just
                     // added, not the device index.
                     Conv.Threads.Add( new Thread( new ParameterizedThreadStart( RunConvThread ) ));
-                    ( ( Thread )Conv.Threads[ i1 ] ).Start( new LOADER( _USB, MainDB.ConvLanguages, Conv.ConvWorkplacePath ) );
                     ( ( Thread )Conv.Threads[ i1 ] ).CurrentUICulture = Thread.CurrentThread.CurrentUICulture;
+                    ( ( Thread )Conv.Threads[ i1 ] ).Start( new LOADER( _USB, MainDB.ConvLanguages, Conv.ConvWorkplacePath ) );
                     i1++;
                 }
 			}
@@ -1048,7 +1048,7 @@ namespace CalneTia
 		{
 			if ( Add.AllowUpdates && e.ColumnIndex == 1 )
 			{
-                if ( dataGridViewAdd.CurrentCell.RowIndex == -1 )
+                if ( e.RowIndex == -1 )
                 {
                     return;
                 }

@@ -38,11 +38,11 @@ namespace CalneTia {
                     for (int index = 0;
                         index < StartForm.VersionsDB.VersionTable.Length;
                         ++index) {
-                        // DeviceVersion is parsed as base 8, and the table is 1-based by version,
+                        // DeviceVersion is parsed as base 16, and the table is 1-based by version,
                         // so entry 0 describes version 1. The load stops when that version's
                         // Memory is at or below the total size. Memory is divided by 1000 for
                         // display, so 4000000 shows as "4000 KBytes".
-                        if (Convert.ToInt32(StartForm.MainDB.PluggedSounders[i1].DeviceVersion, 8).Equals(index + 1) &&
+                        if (Convert.ToInt32(StartForm.MainDB.PluggedSounders[i1].DeviceVersion, 16).Equals(index + 1) &&
                             (long) StartForm.VersionsDB.VersionTable[index].Memory <= (long) StartForm.AddConfig.TotalSize) {
                             MessageBox.Show(this.m_ResourceManager.GetString("DeviceID") + " " + StartForm.MainDB.PluggedSounders[i1].USBDeviceID.ToString() + " " + this.m_ResourceManager.GetString("MemoryExceeded") + " " + (StartForm.VersionsDB.VersionTable[index].Memory / 1000L).ToString() + " KBytes", this.m_ResourceManager.GetString("Attention"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             this.buttonLoadAdd.Text = this.m_ResourceManager.GetString("ButtonLoad");
@@ -235,7 +235,7 @@ namespace CalneTia {
                 ++num;
             }
 
-            if (num.Equals(this.LanguagesArray.Count) && !flag)
+            if (num > 0 && num.Equals(this.LanguagesArray.Count) && !flag)
                 this.SettingsToolStripMenuItem.DropDownItems[0].Image = Image.FromStream(Assembly.GetExecutingAssembly().GetManifestResourceStream("CalneTia.Resources.check.png"));
         }
 
@@ -600,9 +600,9 @@ namespace CalneTia {
             // In a single-language grid the last row is never cleared. When AllowUserToAddRows is
             // on, the last real row is one position earlier.
             if (!this.dataGridViewConv.AllowUserToAddRows) {
-                if (StartForm.MainDB.nLanguage == 1 && index == this.dataGridViewConv.Rows.Count)
+                if (StartForm.MainDB.nLanguage == 1 && index == this.dataGridViewConv.Rows.Count - 1)
                     return;
-            } else if (StartForm.MainDB.nLanguage == 1 && index == this.dataGridViewConv.Rows.Count - 1)
+            } else if (StartForm.MainDB.nLanguage == 1 && index == this.dataGridViewConv.Rows.Count - 2)
                 return;
             try {
                 // The file cleared here is the one in the current cell's row. index only chooses
@@ -657,10 +657,8 @@ namespace CalneTia {
                         // Playback is stopped before normalizing and encoding an item marked
                         // Encoded that has no encoded file yet.
                         this.AudioDecoder.UpdateNormalization(StartForm.Conv.ConvWorkplacePath + AudioFile.inputFilePath);
-                        // ConvWorkplacePath ends in "\System\". Removing 7 characters leaves
-                        // "...\ConventionalConfig\", so this input path is taken relative to that
-                        // folder.
-                        this.AudioDecoder.EncodeFile(StartForm.Conv.ConvWorkplacePath.Remove(StartForm.Conv.ConvWorkplacePath.Length - "\\System".Length) + AudioFile.inputFilePath);
+                        // The normalised copy in the System folder is encoded.
+                        this.AudioDecoder.EncodeFile(StartForm.Conv.ConvWorkplacePath + AudioFile.inputFilePath);
                         AudioFile.encodedFilePath = StartForm.getRelativePath(StartForm.Conv.ConvWorkplacePath, this.AudioDecoder.encodedFilePath);
                         AudioFile.encodedFileSize = StartForm.GetFileSize(StartForm.Conv.ConvWorkplacePath + AudioFile.encodedFilePath);
                         AudioFile.decodedFilePath = StartForm.getRelativePath(StartForm.Conv.ConvWorkplacePath, this.AudioDecoder.decodedFilePath);

@@ -268,6 +268,8 @@ namespace CalneTia {
 						}
 					}
 					else {
+						// A file already in the parent folder or the workplace is itself the source.
+						NuevaString = myFile.FullName;
 						// Picking USER_TONE.WAV itself for the tone row skips amplification, so an
 						// already amplified tone is not amplified a second time.
 						if ((dataGridViewConv.CurrentCell.RowIndex == 0) && (!myFile.FullName.Equals(NuevaString.Remove(NuevaString.Length - myFile.Name.Length) + "USER_TONE.WAV"))) {
@@ -281,7 +283,8 @@ namespace CalneTia {
 						}
 					}
 					System.IO.FileInfo myFileStream = new System.IO.FileInfo(NuevaString);
-					myFileStream.CopyTo(Conv.ConvWorkplacePath + myFileStream.Name, true);
+					if (!NuevaString.Equals(Conv.ConvWorkplacePath + myFileStream.Name))
+						myFileStream.CopyTo(Conv.ConvWorkplacePath + myFileStream.Name, true);
 					NuevaString = Conv.ConvWorkplacePath + myFileStream.Name;
 					// The copy in the workplace is normalised again unless GetNormalization
 					// reports 99. The tone file is skipped because it was prepared above.
@@ -337,10 +340,10 @@ namespace CalneTia {
 		private void recordedConvFileLocation(string path, bool encoded, bool recorded)
 		{
 			ConvConfig.Files[dataGridViewConv.CurrentCell.RowIndex].inputFilePath = getRelativePath(Conv.ConvWorkplacePath, path);
+			ConvConfig.Files[dataGridViewConv.CurrentCell.RowIndex].Encoded = encoded;
 			if (dataGridViewConv.CurrentCell.RowIndex == 0) {
 				ConvConfig.Files[0].Encoded = false;
 			}
-			ConvConfig.Files[dataGridViewConv.CurrentCell.RowIndex].Encoded = encoded;
 			if (recorded) {
 				switch (dataGridViewConv.CurrentCell.RowIndex) {
 					case 0:

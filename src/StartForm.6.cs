@@ -118,10 +118,9 @@ namespace CalneTia {
         private void recordedFileLocation(String path, bool encoded, bool recorded) {
             AddConfig.Files[dataGridViewAdd.CurrentCell.RowIndex].inputFilePath = getRelativePath(Add.AddWorkplacePath, path);
             
+            AddConfig.Files[dataGridViewAdd.CurrentCell.RowIndex].Encoded = encoded;
             if (dataGridViewAdd.CurrentCell.RowIndex == 0) //Default must be never enconded
                 AddConfig.Files[0].Encoded = false;  
-           
-            AddConfig.Files[dataGridViewAdd.CurrentCell.RowIndex].Encoded = encoded;
             // Only a fresh recording resets Repeat to the per-row value. An edited existing file
             // keeps its setting.
             if (recorded) {
@@ -327,6 +326,7 @@ namespace CalneTia {
         /// player reports. A missing file returns false without a message.
         /// </summary>
         private bool ValidWavFile (string File, bool Message) {
+            if (File == "") return false;
             FileInfo Fs = new FileInfo(File);
             if (!Fs.Exists)
                 return false;

@@ -346,11 +346,8 @@ namespace CalneTia{
                             if ( !MainPlayer.isStopAll )
                                 MainPlayer.stopAll();
                             AudioDecoder.UpdateNormalization( Add.AddWorkplacePath + AudioFile.inputFilePath );
-                            // "\System" and "System\" are both seven characters, so this strips
-                            // the trailing "System\" and encodes the copy in the AddressableConfig
-                            // folder. For example, "...\_site\AddressableConfig\System\" becomes
-                            // "...\_site\AddressableConfig\".
-                            AudioDecoder.EncodeFile( Add.AddWorkplacePath.Remove( Add.AddWorkplacePath.Length - (@"\System").Length ) + AudioFile.inputFilePath );
+                            // The normalised copy in the System folder is encoded.
+                            AudioDecoder.EncodeFile( Add.AddWorkplacePath + AudioFile.inputFilePath );
                             AudioFile.encodedFilePath = getRelativePath( Add.AddWorkplacePath, AudioDecoder.encodedFilePath );
                             AudioFile.encodedFileSize = GetFileSize( Add.AddWorkplacePath + AudioFile.encodedFilePath );
                             AudioFile.decodedFilePath = getRelativePath( Add.AddWorkplacePath, AudioDecoder.decodedFilePath );
@@ -662,17 +659,23 @@ namespace CalneTia{
                         else if (orgNormalization > 90)// menor que 90 lo dejamos como estaba
                             AudioDecoder.NormalizeFile(DestPath, orgNormalization);
                     }
-                    else if (dataGridViewAdd.CurrentCell.RowIndex == 0 && !sourceFile.FullName.Equals(DestPath.Remove(DestPath.Length - sourceFile.Name.Length) + "USER_TONE.WAV"))
+                    else
                     {
-                        short orgNormalization = AudioDecoder.GetNormalization(DestPath);
-                        if (orgNormalization != 0)
-                            AudioDecoder.NormalizeFile(DestPath, orgNormalization);
-                        AudioDecoder.FileAmplification(sourceFile.FullName, DestPath.Remove(DestPath.Length - sourceFile.Name.Length) + "USER_TONE.WAV", 300);
-                        DestPath = DestPath.Remove(DestPath.Length - sourceFile.Name.Length) + "USER_TONE.WAV";
+                        // A file already in either folder is itself the source.
+                        DestPath = sourceFile.FullName;
+                        if (dataGridViewAdd.CurrentCell.RowIndex == 0 && !sourceFile.FullName.Equals(DestPath.Remove(DestPath.Length - sourceFile.Name.Length) + "USER_TONE.WAV"))
+                        {
+                            short orgNormalization = AudioDecoder.GetNormalization(DestPath);
+                            if (orgNormalization != 0)
+                                AudioDecoder.NormalizeFile(DestPath, orgNormalization);
+                            AudioDecoder.FileAmplification(sourceFile.FullName, DestPath.Remove(DestPath.Length - sourceFile.Name.Length) + "USER_TONE.WAV", 300);
+                            DestPath = DestPath.Remove(DestPath.Length - sourceFile.Name.Length) + "USER_TONE.WAV";
+                        }
                     }
 
                     FileInfo Dest = new FileInfo(DestPath);
-                    Dest.CopyTo(Add.AddWorkplacePath + Dest.Name, true);
+                    if (!DestPath.Equals(Add.AddWorkplacePath + Dest.Name))
+                        Dest.CopyTo(Add.AddWorkplacePath + Dest.Name, true);
                     DestPath = Add.AddWorkplacePath + Dest.Name;
                     if (dataGridViewAdd.CurrentCell.RowIndex != 0 && !DestPath.Contains("USER_TONE.WAV"))
                     {	// normaliza si no es el tono de usuario

@@ -674,7 +674,7 @@ namespace CalneTia
         {
             // The form is centred using its client size on the bounds of the screen that holds it.
             Rectangle ee = Screen.GetBounds(Bounds);
-            Location = new Point(ee.Width / 2 - ClientSize.Width / 2, ee.Height / 2 - ClientSize.Height / 2);
+            Location = new Point(ee.X + ee.Width / 2 - ClientSize.Width / 2, ee.Y + ee.Height / 2 - ClientSize.Height / 2);
 
 
             // A mismatch in either list resets both to empty configs, one per language. This

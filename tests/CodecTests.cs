@@ -11,11 +11,10 @@ namespace CalneTia.Tests
         public void EncodedMessageDecodesCloseToTheInputAtAQuarterOfItsSize()
         {
             string folder = Ui.Folder();
-            Directory.CreateDirectory(Path.Combine(folder, "System"));
-            string wav = Ui.Wav(Path.Combine(folder, "System", "voice.wav"), 1, amplitude: 0.6);
+            string wav = Ui.Wav(Path.Combine(folder, "voice.wav"), 1, amplitude: 0.6);
             ADPCMCodec codec = new ADPCMCodec("");
-            codec.EncodeFile(Path.Combine(folder, "voice.wav"));
-            Assert.Equal(Path.Combine(folder, "System", "voice.adp"), codec.encodedFilePath);
+            codec.EncodeFile(wav);
+            Assert.Equal(Path.Combine(folder, "voice.adp"), codec.encodedFilePath);
             Assert.Equal(4000, new FileInfo(codec.encodedFilePath).Length);
             short[] input = Wave.ReadSamples(wav), output = Wave.ReadSamples(codec.decodedFilePath);
             Assert.Equal(input.Length, output.Length);

@@ -51,6 +51,19 @@ namespace CalneTia.Tests
                 Assert.Equal("00:03", grid[4, 4].Value);
                 Assert.Equal("2", grid[6, 4].Value);
                 Assert.Equal(1, Ui.Static<DB>("MainDB").AddLanguages[4].Files[4].Repeat);
+                Ui.Answer(f =>
+                {
+                    Edit edit = (Edit)f;
+                    Ui.Get<CheckBox>(edit, "checkBoxEncoded").Checked = true;
+                    edit.StartRecording();
+                    edit.RecordTick();
+                    edit.SaveMessage();
+                });
+                Ui.Click(form, "dataGridViewAdd", "dataGridViewAdd_CellContentClick", 3, 0);
+                DB.SounderConfig.SoundItem tone = Ui.Static<DB>("MainDB").AddLanguages[4].Files[0];
+                Assert.StartsWith("REC_", tone.inputFilePath);
+                Assert.False(tone.Encoded);
+                Assert.Equal("", tone.encodedFilePath);
             }
         }
 

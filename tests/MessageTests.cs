@@ -99,6 +99,9 @@ namespace CalneTia.Tests
                 PickRepeat(grid, 1, 2);
                 Assert.Equal(2, files[1].Repeat);
                 DataGridView addGrid = Ui.Get<DataGridView>(form, "dataGridViewAdd");
+                Ui.Import(form, 1, wav, "dataGridViewAdd", "dataGridViewAdd_CellContentClick");
+                Check(addGrid, 7, 1);
+                Assert.True(File.Exists(Ui.Get<StartForm.Addressable>(typeof(StartForm), "Add").AddWorkplacePath + "alarm.adp"));
                 PickRepeat(addGrid, 1, 2);
                 Assert.Equal(2, Ui.Static<DB.SounderConfig>("AddConfig").Files[1].Repeat);
             }

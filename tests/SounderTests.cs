@@ -55,7 +55,7 @@ namespace CalneTia.Tests
         [Fact]
         public void LoadWritesTheConfigAndSoundsIntoTheCheckedSounders()
         {
-            string sounders = Ui.Sounders();
+            string sounders = Ui.Sounders("0a");
             using (StartForm form = Ui.Start(sounders))
             {
                 Ui.Call(form, "timer1_Tick", null, EventArgs.Empty);
@@ -64,7 +64,7 @@ namespace CalneTia.Tests
                 Ui.Call(form, "buttonLoadConv_Click", null, EventArgs.Empty);
                 byte[] memory = File.ReadAllBytes(Path.Combine(sounders, "conventional", "memory.bin"));
                 string config = File.ReadAllText(Ui.Get<StartForm.Conventional>(typeof(StartForm), "Conv").ConvWorkplacePath + "configOUT1.cfg");
-                Assert.StartsWith("#Vr02\r\n#Stff\r\n#Id01\r\n#Nf0f\r\n", Encoding.ASCII.GetString(memory));
+                Assert.StartsWith("#Vr0a\r\n#Stff\r\n#Id01\r\n#Nf0f\r\n", Encoding.ASCII.GetString(memory));
                 Assert.Equal(config.Length + 16044, memory.Length);
                 Assert.True(File.Exists(Path.Combine(sounders, "addressable", "system.bin")));
                 Assert.False(File.Exists(Path.Combine(sounders, "addressable", "memory.bin")));
@@ -78,7 +78,7 @@ namespace CalneTia.Tests
         [Fact]
         public void LoadStopsWithAMessageWhenNothingFitsOrIsChecked()
         {
-            using (StartForm form = Ui.Start(Ui.Sounders("02", "01")))
+            using (StartForm form = Ui.Start(Ui.Sounders("0a", "01")))
             {
                 Ui.Call(form, "timer1_Tick", null, EventArgs.Empty);
                 Ui.Import(form, 1, Ui.Wav(Path.Combine(Ui.Folder(), "long.wav"), 40));

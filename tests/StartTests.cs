@@ -27,6 +27,22 @@ namespace CalneTia.Tests
         }
 
         [Fact]
+        public void StartsWithNoLanguageFolderBesideTheProgram()
+        {
+            string[] satellites = { Path.Combine(Ui.Bin, "en", "App.resources.dll"), Path.Combine(Ui.Bin, "es", "App.resources.dll") };
+            foreach (string satellite in satellites) File.Move(satellite, satellite + ".away");
+            try
+            {
+                using (StartForm form = Ui.Start())
+                    Assert.Equal(0, Ui.Get<ToolStripMenuItem>(form, "SettingsToolStripMenuItem").DropDownItems.Count);
+            }
+            finally
+            {
+                foreach (string satellite in satellites) File.Move(satellite + ".away", satellite);
+            }
+        }
+
+        [Fact]
         public void CultureArgumentStartsInSpanish()
         {
             using (StartForm form = Ui.Start("", "es"))
