@@ -14,8 +14,8 @@ using Microsoft.Win32;
 namespace CalneTia {
     public partial class StartForm : Form {
         private void buttonLoadAdd_Click(object sender, EventArgs e) {
-            byte i = 0;
-            var lcg_tmp = new byte[256];
+            byte block = 0;
+            var systemBuffer = new byte[256];
             // The timer, the button and AllowUpdates are turned off for the whole load. Every
             // return path turns them back on.
             this.timer1.Enabled = false;
@@ -24,7 +24,7 @@ namespace CalneTia {
             this.buttonLoadAdd.Text = this.m_ResourceManager.GetString("ButtonLoading");
             // Language is 1-based. If it is 0 or above nLanguages, both values fall back to a
             // single language.
-            if ((int) this.SystemInformation.Language == 0 || (int) this.SystemInformation.Language > (int) this.SystemInformation.nLanguages) {
+            if (this.SystemInformation.Language == 0 || this.SystemInformation.Language > this.SystemInformation.nLanguages) {
                 this.SystemInformation.Language = 1;
                 this.SystemInformation.nLanguages = 1;
             }
@@ -43,7 +43,7 @@ namespace CalneTia {
                         // Memory is at or below the total size. Memory is divided by 1000 for
                         // display, so 4000000 shows as "4000 KBytes".
                         if (Convert.ToInt32(StartForm.MainDB.PluggedSounders[i1].DeviceVersion, 16).Equals(index + 1) &&
-                            (long) StartForm.VersionsDB.VersionTable[index].Memory <= (long) StartForm.AddConfig.TotalSize) {
+                            StartForm.VersionsDB.VersionTable[index].Memory <= StartForm.AddConfig.TotalSize) {
                             MessageBox.Show(this.m_ResourceManager.GetString("DeviceID") + " " + StartForm.MainDB.PluggedSounders[i1].USBDeviceID.ToString() + " " + this.m_ResourceManager.GetString("MemoryExceeded") + " " + (StartForm.VersionsDB.VersionTable[index].Memory / 1000L).ToString() + " KBytes", this.m_ResourceManager.GetString("Attention"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             this.buttonLoadAdd.Text = this.m_ResourceManager.GetString("ButtonLoad");
                             this.buttonLoadAdd.Enabled = true;
@@ -56,32 +56,32 @@ namespace CalneTia {
                     // The serialized settings are copied into a fixed 256-byte buffer and the
                     // remainder is padded with 0xFF. A struct longer than 256 bytes is cut off at
                     // 256.
-                    byte[] numArray = StartForm.RawSerialize(this.SystemInformation);
+                    byte[] systemInfo = StartForm.RawSerialize(this.SystemInformation);
                     for (int n = 0; n < 256; ++n) {
-                        lcg_tmp[n] = n < numArray.Length ? numArray[n] : byte.MaxValue;
+                        systemBuffer[n] = n < systemInfo.Length ? systemInfo[n] : byte.MaxValue;
                     }
 
-                    i = 0;
-                    var lcg_index = new byte[64];
-                    var lcg_results = new byte[64];
-                    var lcg_key = new byte[5];
+                    block = 0;
+                    var txBuffer = new byte[64];
+                    var rxBuffer = new byte[64];
+                    var structKey = new byte[5];
                     byte key_len = 0;
-                    byte timeout = 0;
-                    byte options = 0;
+                    byte destLength = 0;
+                    byte srcLength = 0;
                     // Only the first key_len bytes of the 5-byte key array are meant to be sent.
                     key_len = 4;
-                    lcg_key[0] = Convert.ToByte('S');
-                    lcg_key[1] = Convert.ToByte('S');
-                    lcg_key[2] = Convert.ToByte('Y');
-                    lcg_key[3] = Convert.ToByte('S');
+                    structKey[0] = Convert.ToByte('S');
+                    structKey[1] = Convert.ToByte('S');
+                    structKey[2] = Convert.ToByte('Y');
+                    structKey[3] = Convert.ToByte('S');
                     // The dummy frame goes out before GetID on the same device index. The GetID
                     // result chooses between the keyed data-struct send and the plain Transmitt
                     // call with command 5.
-                    StartForm.usbMainInterface.GFEProtocol_SendDummy(options, ref lcg_index, timeout, ref lcg_results, i1);
-                    if (StartForm.usbMainInterface.GFEProtocol_GetID(options, ref lcg_index, timeout, ref lcg_results, i1))
-                        StartForm.usbMainInterface.GFEProtocol_SendDataStruct(ref lcg_tmp, lcg_tmp.Length, ref lcg_key, key_len, i1);
+                    StartForm.usbMainInterface.GFEProtocol_SendDummy(srcLength, ref txBuffer, destLength, ref rxBuffer, i1);
+                    if (StartForm.usbMainInterface.GFEProtocol_GetID(srcLength, ref txBuffer, destLength, ref rxBuffer, i1))
+                        StartForm.usbMainInterface.GFEProtocol_SendDataStruct(ref systemBuffer, systemBuffer.Length, ref structKey, key_len, i1);
                     else
-                        StartForm.usbMainInterface.Transmitt(5, ref i, ref lcg_tmp, lcg_tmp.Length, i1);
+                        StartForm.usbMainInterface.Transmitt(5, ref block, ref systemBuffer, systemBuffer.Length, i1);
                     Application.DoEvents();
                 }
             }
@@ -110,15 +110,15 @@ namespace CalneTia {
                 int index = 0;
                 // Only devices that are checked and of class "Addressable" get a config file and
                 // an upload thread.
-                foreach (DB.USBDevice spluggedSounder in StartForm.MainDB.PluggedSounders) {
-                    if (spluggedSounder.DeviceCheck && spluggedSounder.DeviceClass == "Addressable") {
-                        this.LoadAddConfigFile(spluggedSounder.DeviceVersion, spluggedSounder.DeviceUID,
-                            spluggedSounder.USBDeviceID);
+                foreach (DB.USBDevice pluggedSounder in StartForm.MainDB.PluggedSounders) {
+                    if (pluggedSounder.DeviceCheck && pluggedSounder.DeviceClass == "Addressable") {
+                        this.LoadAddConfigFile(pluggedSounder.DeviceVersion, pluggedSounder.DeviceUID,
+                            pluggedSounder.USBDeviceID);
                         // index counts only the threads started here. Threads was replaced just
                         // above, so index is also this thread's position in the list.
-                        StartForm.Add.Threads.Add((object) new Thread(new ParameterizedThreadStart(StartForm.RunAddThread)));
+                        StartForm.Add.Threads.Add(new Thread(new ParameterizedThreadStart(StartForm.RunAddThread)));
                         ((Thread) StartForm.Add.Threads[index]).CurrentUICulture = Thread.CurrentThread.CurrentUICulture;
-                        ((Thread) StartForm.Add.Threads[index]).Start((object) new LOADER(spluggedSounder, StartForm.MainDB.AddLanguages, StartForm.Add.AddWorkplacePath));
+                        ((Thread) StartForm.Add.Threads[index]).Start(new LOADER(pluggedSounder, StartForm.MainDB.AddLanguages, StartForm.Add.AddWorkplacePath));
                         ++index;
                     }
                 }
@@ -164,14 +164,14 @@ namespace CalneTia {
         }
 
         private void LoadAddConfigFile(string _Version, string _UID, string USB_UID) {
-            var arrayList = new ArrayList();
+            var files = new ArrayList();
             // SoundItem is a class, so the bit changes below are made on the items shared with
             // MainDB.AddLanguages, not on copies. Items are flattened in language order, then file
             // order.
             int Count = 0;
             foreach (DB.SounderConfig mainDbAddLanguage in StartForm.MainDB.AddLanguages) {
                 foreach (DB.SounderConfig.SoundItem file in mainDbAddLanguage.Files) {
-                    (arrayList).Add(file);
+                    files.Add(file);
                 }
 
                 Count += mainDbAddLanguage.Files.Length;
@@ -182,23 +182,23 @@ namespace CalneTia {
                 // low two bits of ConfigByte1 take Repeat & 3, so Repeat 5 is stored as 1. The
                 // masks 253, 254 and 252 clear exactly those bits.
                 for (int index = 0; index < Count; ++index) {
-                    if (((DB.SounderConfig.SoundItem) arrayList[index]).Encoded)
-                        ((DB.SounderConfig.SoundItem) arrayList[index]).ConfigByte2 |= 2;
+                    if (((DB.SounderConfig.SoundItem) files[index]).Encoded)
+                        ((DB.SounderConfig.SoundItem) files[index]).ConfigByte2 |= 2;
                     else
-                        ((DB.SounderConfig.SoundItem) arrayList[index]).ConfigByte2 &= 253;
-                    if (((DB.SounderConfig.SoundItem) arrayList[index]).PlayTone)
-                        ((DB.SounderConfig.SoundItem) arrayList[index]).ConfigByte2 |= 1;
+                        ((DB.SounderConfig.SoundItem) files[index]).ConfigByte2 &= 253;
+                    if (((DB.SounderConfig.SoundItem) files[index]).PlayTone)
+                        ((DB.SounderConfig.SoundItem) files[index]).ConfigByte2 |= 1;
                     else
-                        ((DB.SounderConfig.SoundItem) arrayList[index]).ConfigByte2 &= 254;
-                    ((DB.SounderConfig.SoundItem) arrayList[index]).ConfigByte1 &= 252;
-                    ((DB.SounderConfig.SoundItem) arrayList[index]).ConfigByte1 |=
-                        (byte) (((DB.SounderConfig.SoundItem) arrayList[index]).Repeat & 3);
+                        ((DB.SounderConfig.SoundItem) files[index]).ConfigByte2 &= 254;
+                    ((DB.SounderConfig.SoundItem) files[index]).ConfigByte1 &= 252;
+                    ((DB.SounderConfig.SoundItem) files[index]).ConfigByte1 |=
+                        (byte) (((DB.SounderConfig.SoundItem) files[index]).Repeat & 3);
                 }
 
                 // The file name is concatenated without a separator, so AddWorkplacePath must
                 // already end with one. Each USB ID gets its own config file.
                 string fileName = StartForm.Add.AddWorkplacePath + "configOUT" + USB_UID + ".cfg";
-                StartForm.RecordConfigFile(fileName, _Version, byte.MaxValue, _UID, arrayList.Count, arrayList);
+                StartForm.RecordConfigFile(fileName, _Version, byte.MaxValue, _UID, files.Count, files);
             }
         }
 
@@ -207,7 +207,7 @@ namespace CalneTia {
         /// the context menu.
         /// </summary>
         private void tabControlAdd_MouseClick(object sender, MouseEventArgs e) {
-            if (!e.Button.Equals((object) MouseButtons.Right))
+            if (!e.Button.Equals(MouseButtons.Right))
                 return;
             for (int index = 0; index < this.tabControlAdd.TabCount; ++index) {
                 if (this.tabControlAdd.GetTabRect(index).Contains(e.Location)) {
@@ -219,8 +219,8 @@ namespace CalneTia {
         }
 
         private void updateSelectedLanguage() {
-            int num = 0;
-            bool flag = false;
+            int index = 0;
+            bool currentFound = false;
             this.SettingsToolStripMenuItem.DropDownItems.Clear();
             this.LanguagetoolStripComboBox1.Items.Clear();
             foreach (CultureInfo cultureInfo in this.LanguagesArray) {
@@ -228,14 +228,14 @@ namespace CalneTia {
                 // The menu item matching the current UI culture gets the check mark. If none
                 // matches, the first item is checked.
                 if (Thread.CurrentThread.CurrentUICulture.Name.Equals(cultureInfo.Name)) {
-                    this.SettingsToolStripMenuItem.DropDownItems[num].Image = Image.FromStream(Assembly.GetExecutingAssembly().GetManifestResourceStream("CalneTia.Resources.check.png"));
-                    flag = true;
+                    this.SettingsToolStripMenuItem.DropDownItems[index].Image = Image.FromStream(Assembly.GetExecutingAssembly().GetManifestResourceStream("CalneTia.Resources.check.png"));
+                    currentFound = true;
                 } else
-                    this.SettingsToolStripMenuItem.DropDownItems[num].Image = (Image) null;
-                ++num;
+                    this.SettingsToolStripMenuItem.DropDownItems[index].Image = null;
+                ++index;
             }
 
-            if (num > 0 && num.Equals(this.LanguagesArray.Count) && !flag)
+            if (index > 0 && index.Equals(this.LanguagesArray.Count) && !currentFound)
                 this.SettingsToolStripMenuItem.DropDownItems[0].Image = Image.FromStream(Assembly.GetExecutingAssembly().GetManifestResourceStream("CalneTia.Resources.check.png"));
         }
 
@@ -245,24 +245,24 @@ namespace CalneTia {
         /// added once.
         /// </summary>
         private void LoadLanguages() {
-            string str = "App.resources.dll";
+            string resourceFile = "App.resources.dll";
             this.LanguagesArray.Clear();
             DirectoryInfo directoryInfo =
                 new DirectoryInfo(Application.StartupPath);
             foreach (
                 DirectoryInfo directory in
                     directoryInfo.GetDirectories()) {
-                if (File.Exists(directory.FullName + "\\" + str)) {
+                if (File.Exists(directory.FullName + "\\" + resourceFile)) {
                     try {
                         CultureInfo cultureInfo = new CultureInfo(directory.Name);
-                        bool flag = false;
-                        foreach (CultureInfo cultureInfo2 in this.LanguagesArray) {
-                            if (cultureInfo2.Equals(cultureInfo)) {
-                                flag = true;
+                        bool loaded = false;
+                        foreach (CultureInfo loadedCulture in this.LanguagesArray) {
+                            if (loadedCulture.Equals(cultureInfo)) {
+                                loaded = true;
                             }
                         }
 
-                        if (!flag)
+                        if (!loaded)
                             this.LanguagesArray.Add(cultureInfo);
                     } catch {
                     }
@@ -301,32 +301,32 @@ namespace CalneTia {
                 }
             }
 
-            DB.SounderConfig.SoundItem[] soundItemArray1 = StartForm.ConvConfig.Files;
+            DB.SounderConfig.SoundItem[] files = StartForm.ConvConfig.Files;
             // Row 0 is always the tone message and is never encoded.
-            soundItemArray1[0].Encoded = false;
-            soundItemArray1[0].isToneMessage = true;
+            files[0].Encoded = false;
+            files[0].isToneMessage = true;
             this.uSBDeviceListDataSet_Conv.ConvDataGridTable.Clear();
             this.uSBDeviceListDataSet_Conv.ConvDataGridTable.AddConvDataGridTableRow(
-                this.m_ResourceManager.GetString(soundItemArray1[0].FileType), "", "",
+                this.m_ResourceManager.GetString(files[0].FileType), "", "",
                 false, false, "");
             this.uSBDeviceListDataSet_Conv.ConvDataGridTable.AddConvDataGridTableRow(
-                this.m_ResourceManager.GetString(soundItemArray1[1].FileType), "", "",
+                this.m_ResourceManager.GetString(files[1].FileType), "", "",
                 false, false, "");
             this.uSBDeviceListDataSet_Conv.ConvDataGridTable.AddConvDataGridTableRow(
-                this.m_ResourceManager.GetString(soundItemArray1[2].FileType), "", "",
+                this.m_ResourceManager.GetString(files[2].FileType), "", "",
                 false, false, "");
             {
                 // Rows from index 3 on are generic messages numbered by the row count before the
                 // add. With the 3 fixed rows, the first one is "DefaultAudio 3". If the add
                 // throws, the item is retyped to "Generic_" and the add is retried once.
-                for (int index = 3; index < soundItemArray1.Length; ++index) {
+                for (int index = 3; index < files.Length; ++index) {
                     try {
                         this.uSBDeviceListDataSet_Conv.ConvDataGridTable.AddConvDataGridTableRow(
                             this.m_ResourceManager.GetString("DefaultAudio") + " " +
                             this.uSBDeviceListDataSet_Conv.ConvDataGridTable.Count.ToString(), "", "",
                             true, true, "");
                     } catch {
-                        soundItemArray1[index].FileType = "Generic_";
+                        files[index].FileType = "Generic_";
                         this.uSBDeviceListDataSet_Conv.ConvDataGridTable.AddConvDataGridTableRow(
                             this.m_ResourceManager.GetString("DefaultAudio") + " " +
                             this.uSBDeviceListDataSet_Conv.ConvDataGridTable.Count.ToString(), "", "",
@@ -339,8 +339,8 @@ namespace CalneTia {
                 // here and stays false after the rows are filled.
                 StartForm.Conv.AllowUpdates = false;
                 {
-                    for (int index = 0; index < soundItemArray1.Length; ++index) {
-                        this.FillConvDataGridRow(soundItemArray1[index], index);
+                    for (int index = 0; index < files.Length; ++index) {
+                        this.FillConvDataGridRow(files[index], index);
                     }
 
                     this.TotalConvCount();
@@ -361,36 +361,36 @@ namespace CalneTia {
                 this.dataGridViewConv.Columns[6].CellTemplate.ToolTipText = this.m_ResourceManager.GetString("ttRepeatAudio");
                 this.dataGridViewConv.Columns[7].CellTemplate.ToolTipText = this.m_ResourceManager.GetString("ttEncode");
 
-                ((DataGridViewColumn)(DataGridViewTextBoxColumn)this.dataGridViewConv.Columns[0]).HeaderText = this.m_ResourceManager.GetString("Type");
-                ((DataGridViewColumn)(DataGridViewTextBoxColumn)this.dataGridViewConv.Columns[1]).HeaderText = this.m_ResourceManager.GetString("File");
+                this.dataGridViewConv.Columns[0].HeaderText = this.m_ResourceManager.GetString("Type");
+                this.dataGridViewConv.Columns[1].HeaderText = this.m_ResourceManager.GetString("File");
 
                 DataGridViewTextBoxCell viewTextBoxCell = (DataGridViewTextBoxCell) this.dataGridViewConv.Rows[0].Cells[1];
                 if (StartForm.ConvConfig.Files.Length > 0 && StartForm.ConvConfig.Files[0].inputFilePath.Equals("DEFAULT"))
-                    viewTextBoxCell.Value = (object) this.m_ResourceManager.GetString("DEFAULT");
-                ((DataGridViewColumn)(DataGridViewImageColumn)this.dataGridViewConv.Columns[2]).HeaderText = this.m_ResourceManager.GetString("Search");
-                ((DataGridViewColumn)(DataGridViewImageColumn)this.dataGridViewConv.Columns[3]).HeaderText = this.m_ResourceManager.GetString("Record");
-                ((DataGridViewColumn)(DataGridViewTextBoxColumn)this.dataGridViewConv.Columns[4]).HeaderText = this.m_ResourceManager.GetString("Time");
-                ((DataGridViewColumn)(DataGridViewCheckBoxColumn)this.dataGridViewConv.Columns[5]).HeaderText = this.m_ResourceManager.GetString("Playtone");
-                ((DataGridViewColumn)(DataGridViewComboBoxColumn)this.dataGridViewConv.Columns[6]).HeaderText = this.m_ResourceManager.GetString("Repeat");
+                    viewTextBoxCell.Value = this.m_ResourceManager.GetString("DEFAULT");
+                this.dataGridViewConv.Columns[2].HeaderText = this.m_ResourceManager.GetString("Search");
+                this.dataGridViewConv.Columns[3].HeaderText = this.m_ResourceManager.GetString("Record");
+                this.dataGridViewConv.Columns[4].HeaderText = this.m_ResourceManager.GetString("Time");
+                this.dataGridViewConv.Columns[5].HeaderText = this.m_ResourceManager.GetString("Playtone");
+                this.dataGridViewConv.Columns[6].HeaderText = this.m_ResourceManager.GetString("Repeat");
                 // The Repeat list is rebuilt so that "Infinite" is localized. The old choice is
                 // kept by position, so the order 1, 2, 3, Infinite must not change. Unset rows
                 // default to 1 for Tone, Infinite for ConvAlarm, 2 for ConvPreAlarm and 1 for the
                 // rest.
-                int index3 = -1;
-                for (int index1 = 0; index1 < this.dataGridViewConv.Rows.Count; ++index1) {
-                    DataGridViewComboBoxCell viewComboBoxCell = (DataGridViewComboBoxCell) this.dataGridViewConv.Rows[index1].Cells[6];
-                    index3 = -1;
+                int repeatIndex = -1;
+                for (int row = 0; row < this.dataGridViewConv.Rows.Count; ++row) {
+                    DataGridViewComboBoxCell viewComboBoxCell = (DataGridViewComboBoxCell) this.dataGridViewConv.Rows[row].Cells[6];
+                    repeatIndex = -1;
                     if (viewComboBoxCell.Value != null)
-                        index3 = viewComboBoxCell.Items.IndexOf(viewComboBoxCell.EditedFormattedValue);
-                    viewComboBoxCell.Value = (object) null;
+                        repeatIndex = viewComboBoxCell.Items.IndexOf(viewComboBoxCell.EditedFormattedValue);
+                    viewComboBoxCell.Value = null;
                     viewComboBoxCell.Items.Clear();
-                    viewComboBoxCell.Items.Add((object) "1");
-                    viewComboBoxCell.Items.Add((object) "2");
-                    viewComboBoxCell.Items.Add((object) "3");
-                    viewComboBoxCell.Items.Add((object) this.m_ResourceManager.GetString("Infinite"));
-                    if (index3 == -1)
+                    viewComboBoxCell.Items.Add("1");
+                    viewComboBoxCell.Items.Add("2");
+                    viewComboBoxCell.Items.Add("3");
+                    viewComboBoxCell.Items.Add(this.m_ResourceManager.GetString("Infinite"));
+                    if (repeatIndex == -1)
                     {
-                        switch (index1)
+                        switch (row)
                         {
                             case 0:
                                 viewComboBoxCell.Value = viewComboBoxCell.Items[0];
@@ -407,37 +407,36 @@ namespace CalneTia {
                         }
                     }
                     else
-                        viewComboBoxCell.Value = viewComboBoxCell.Items[index3];
+                        viewComboBoxCell.Value = viewComboBoxCell.Items[repeatIndex];
                 }
 
                 // The bar's full width stands for 4,000,000 bytes, so the 500,000 mark sits at one
-                // eighth of the width. num moves each mark 5 pixels left. With a width of 400, the
-                // 500 mark is at Left + 45.
-                int num = 5;
-                this.labelConvMark500.Left = this.progressBarConvCapacity.Left + this.progressBarConvCapacity.Size.Width / 8 - num;
+                // eighth of the width. labelPosition moves each mark 5 pixels left. With a width of
+                // 400, the 500 mark is at Left + 45.
+                int labelPosition = 5;
+                this.labelConvMark500.Left = this.progressBarConvCapacity.Left + this.progressBarConvCapacity.Size.Width / 8 - labelPosition;
                 this.labelConv500.Left = this.labelConvMark500.Left - this.labelConv500.Size.Width / 3;
-                this.labelConvMark4M.Left = this.progressBarConvCapacity.Left + this.progressBarConvCapacity.Size.Width - num;
+                this.labelConvMark4M.Left = this.progressBarConvCapacity.Left + this.progressBarConvCapacity.Size.Width - labelPosition;
                 this.labelConv4M.Left = this.labelConvMark4M.Left - this.labelConv4M.Size.Width / 3;
-                ((DataGridViewColumn)(DataGridViewCheckBoxColumn)this.dataGridViewConv.Columns[7]).HeaderText = this.m_ResourceManager.GetString("Encoded");
-                ((DataGridViewColumn)(DataGridViewTextBoxColumn)this.dataGridViewConv.Columns[8]).HeaderText = this.m_ResourceManager.GetString("Total");
+                this.dataGridViewConv.Columns[7].HeaderText = this.m_ResourceManager.GetString("Encoded");
+                this.dataGridViewConv.Columns[8].HeaderText = this.m_ResourceManager.GetString("Total");
 
                 DataGridViewImageColumn viewImageColumn = (DataGridViewImageColumn) this.dataGridViewConv.Columns[9];
                 viewImageColumn.HeaderText = this.m_ResourceManager.GetString("Play");
                 Image image = Image.FromStream(Assembly.GetExecutingAssembly().GetManifestResourceStream("CalneTia.Resources.playDataGrid.png"));
-                viewImageColumn.DefaultCellStyle.NullValue = (object) null;
+                viewImageColumn.DefaultCellStyle.NullValue = null;
                 // The last grid row is left out of the image setup.
-                for (int index1 = 0; index1 < this.dataGridViewConv.Rows.Count - 1; ++index1)
+                for (int row = 0; row < this.dataGridViewConv.Rows.Count - 1; ++row)
                 {
-                    ((DataGridViewImageCell) this.dataGridViewConv.Rows[index1].Cells[9]).Value = (object) image;
-                    ((DataGridViewImageCell) this.dataGridViewConv.Rows[index1].Cells[2]).Value = (object) null;
-                    ((DataGridViewImageCell) this.dataGridViewConv.Rows[index1].Cells[3]).Value = (object) null;
+                    ((DataGridViewImageCell) this.dataGridViewConv.Rows[row].Cells[9]).Value = image;
+                    ((DataGridViewImageCell) this.dataGridViewConv.Rows[row].Cells[2]).Value = null;
+                    ((DataGridViewImageCell) this.dataGridViewConv.Rows[row].Cells[3]).Value = null;
                 }
 
-                viewImageColumn = (DataGridViewImageColumn) this.dataGridViewConv.Columns[3];
                 this.buttonLoadConv.Text = this.m_ResourceManager.GetString("ButtonLoad");
-                this.dataGridViewConv[0, 0].Value = (object) this.m_ResourceManager.GetString("Tone");
-                this.dataGridViewConv[0, 1].Value = (object) this.m_ResourceManager.GetString("ConvAlarm");
-                this.dataGridViewConv[0, 2].Value = (object) this.m_ResourceManager.GetString("ConvPreAlarm");
+                this.dataGridViewConv[0, 0].Value = this.m_ResourceManager.GetString("Tone");
+                this.dataGridViewConv[0, 1].Value = this.m_ResourceManager.GetString("ConvAlarm");
+                this.dataGridViewConv[0, 2].Value = this.m_ResourceManager.GetString("ConvPreAlarm");
                 this.toolStripMenuDelete.Text = this.m_ResourceManager.GetString("tsDelete");
                 this.toolStripMenuEdit.Text = this.m_ResourceManager.GetString("tsEdit");
                 this.toolStripMenuPlay.Text = this.m_ResourceManager.GetString("tsPlay");
@@ -456,26 +455,26 @@ namespace CalneTia {
                 // MaximumLanguages tabs are made and the last one is selected.
                 if (StartForm.MainDB.nLanguage != this.tabControlConv.TabPages.Count) {
                     this.tabControlConv.TabPages.Clear();
-                    for (int index1 = 0; index1 < (int) this.MaximumLanguages; ++index1) {
-                        this.tabControlConv.TabPages.Add("Language" + index1.ToString());
-                        this.tabControlConv.TabPages[index1].BackColor = Color.White;
+                    for (int tab = 0; tab < this.MaximumLanguages; ++tab) {
+                        this.tabControlConv.TabPages.Add("Language" + tab.ToString());
+                        this.tabControlConv.TabPages[tab].BackColor = Color.White;
                     }
 
-                    this.tabControlConv.SelectedIndex = (int) this.MaximumLanguages - 1;
+                    this.tabControlConv.SelectedIndex = this.MaximumLanguages - 1;
                 }
 
-                for (int index1 = 0;
-                    index1 < StartForm.MainDB.ConvLanguages.Length;
-                    ++index1) {
-                    if (StartForm.MainDB.ConvLanguages[index1].LanguageName.Equals("Language")) {
-                        if (index1 < StartForm.MainDB.ConvLanguages.Length)
+                for (int tab = 0;
+                    tab < StartForm.MainDB.ConvLanguages.Length;
+                    ++tab) {
+                    if (StartForm.MainDB.ConvLanguages[tab].LanguageName.Equals("Language")) {
+                        if (tab < StartForm.MainDB.ConvLanguages.Length)
                         {
                             // Default tab names are numbered from the end. With 4 tabs, tab 0 is
                             // shown as number 4.
-                            this.tabControlConv.TabPages[index1].Text = this.m_ResourceManager.GetString("DEFAULT_TAB_LANG_NAME") + " " + (this.tabControlConv.TabPages.Count - index1).ToString();
+                            this.tabControlConv.TabPages[tab].Text = this.m_ResourceManager.GetString("DEFAULT_TAB_LANG_NAME") + " " + (this.tabControlConv.TabPages.Count - tab).ToString();
                         }
                     } else {
-                        this.tabControlConv.TabPages[index1].Text = StartForm.MainDB.ConvLanguages[index1].LanguageName;
+                        this.tabControlConv.TabPages[tab].Text = StartForm.MainDB.ConvLanguages[tab].LanguageName;
                     }
                 }
 
@@ -493,26 +492,26 @@ namespace CalneTia {
         /// language.
         /// </summary>
         private bool TotalConvCount() {
-            long num1 = 0L;
-            long num2 = 0L;
+            long totalSize = 0L;
+            long totalLength = 0L;
             foreach (DB.SounderConfig mainDbConvLanguage in StartForm.MainDB.ConvLanguages) {
                 for (int index = 0; index < mainDbConvLanguage.Files.Length; ++index) {
                     if (mainDbConvLanguage.Files[index].Encoded)
-                        num1 += mainDbConvLanguage.Files[index].encodedFileSize;
+                        totalSize += mainDbConvLanguage.Files[index].encodedFileSize;
                     else
-                        num1 += mainDbConvLanguage.Files[index].inputFileSize;
-                    num2 += mainDbConvLanguage.Files[index].inputFileSize;
+                        totalSize += mainDbConvLanguage.Files[index].inputFileSize;
+                    totalLength += mainDbConvLanguage.Files[index].inputFileSize;
                 }
             }
 
             foreach (DB.SounderConfig mainDbConvLanguage in StartForm.MainDB.ConvLanguages) {
-                mainDbConvLanguage.TotalSize = num1;
-                mainDbConvLanguage.TotalLength = num2;
+                mainDbConvLanguage.TotalSize = totalSize;
+                mainDbConvLanguage.TotalLength = totalLength;
             }
 
             // The 500 and 4M marks are shown only when the smallest device memory is at least
             // 4,000,000 bytes.
-            if (StartForm.ConvConfig.MinMemSize < 4000000L) {
+            if (StartForm.ConvConfig.MinMemSize < Constants.MaximumMemorySizeValue) {
                 this.labelConvMark500.Hide();
                 this.labelConv500.Hide();
                 this.labelConvMark4M.Hide();
@@ -528,37 +527,17 @@ namespace CalneTia {
             // MinMemSize must be non-zero. For example, 3,400,000 of 4,000,000 gives 85, which
             // shows orange; red starts at 86. Over 100, the bar is pinned at 100 and the method
             // returns false.
-            int num3 = (int) (StartForm.ConvConfig.TotalSize * 100L / StartForm.ConvConfig.MinMemSize);
-            if (num3 <= 100) {
-                this.progressBarConvCapacity.Value = num3;
+            int percentage = (int) (StartForm.ConvConfig.TotalSize * 100L / StartForm.ConvConfig.MinMemSize);
+            if (percentage <= 100) {
+                this.progressBarConvCapacity.Value = percentage;
                 this.labelConvPercent.ForeColor = this.progressBarConvCapacity.Value <= 85 ? (this.progressBarConvCapacity.Value <= 75 ? Color.Black : Color.Orange) : Color.Red;
-                Label labelConvPercent = this.labelConvPercent;
-                object[] objArray = new object[6]
-                {
-                    StartForm.GetSizeString(StartForm.ConvConfig.TotalSize),
-                    " - ",
-                    StartForm.GetLengthString(StartForm.ConvConfig.TotalLength),
-                    " - ",
-                    this.progressBarConvCapacity.Value,
-                    "%"
-                };
-                labelConvPercent.Text = string.Concat(objArray);
+                this.labelConvPercent.Text = StartForm.GetSizeString(StartForm.ConvConfig.TotalSize) + " - " + StartForm.GetLengthString(StartForm.ConvConfig.TotalLength) + " - " + this.progressBarConvCapacity.Value + "%";
                 return true;
             }
 
             this.progressBarConvCapacity.Value = 100;
             this.labelConvPercent.ForeColor = Color.Red;
-            Label labelConvPercent1 = this.labelConvPercent;
-            object[] objArray1 = new object[6]
-            {
-                StartForm.GetSizeString(StartForm.ConvConfig.TotalSize),
-                " - ",
-                StartForm.GetLengthString(StartForm.ConvConfig.TotalLength),
-                " - ",
-                this.progressBarConvCapacity.Value,
-                "%"
-            };
-            labelConvPercent1.Text = string.Concat(objArray1);
+            this.labelConvPercent.Text = StartForm.GetSizeString(StartForm.ConvConfig.TotalSize) + " - " + StartForm.GetLengthString(StartForm.ConvConfig.TotalLength) + " - " + this.progressBarConvCapacity.Value + "%";
             return false;
         }
 
@@ -571,21 +550,21 @@ namespace CalneTia {
         /// no number is free, index ends at the row count.
         /// </summary>
         private bool AddConvRow() {
-            bool flag = false;
+            bool free = false;
             int index;
             for (index = 1; index < this.uSBDeviceListDataSet_Conv.ConvDataGridTable.Count; ++index) {
                 for (int i = 1;
                     i < this.uSBDeviceListDataSet_Conv.ConvDataGridTable.Count;
                     ++i) {
                     if (!((string) this.dataGridViewConv[0, i].Value).Contains(index.ToString())) {
-                        flag = true;
+                        free = true;
                     } else {
-                        flag = false;
+                        free = false;
                         break;
                     }
                 }
 
-                if (flag)
+                if (free)
                     break;
             }
 
@@ -608,7 +587,7 @@ namespace CalneTia {
                 // The file cleared here is the one in the current cell's row. index only chooses
                 // which grid row is refilled. Any exception is swallowed.
                 StartForm.ConvConfig.Files[this.dataGridViewConv.CurrentCell.RowIndex].inputFilePath = "";
-                this.dataGridViewConv[1, this.dataGridViewConv.CurrentCell.RowIndex].Value = (object) "";
+                this.dataGridViewConv[1, this.dataGridViewConv.CurrentCell.RowIndex].Value = "";
                 UpdateConvFile(StartForm.ConvConfig.Files[this.dataGridViewConv.CurrentCell.RowIndex], -1);
                 // Row 0 goes back to the unencoded DEFAULT tone rather than to an empty path.
                 if (this.dataGridViewConv.CurrentCell.RowIndex == 0) {
