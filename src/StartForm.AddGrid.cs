@@ -55,16 +55,15 @@ namespace CalneTia{
         {
             Add.CheckedDevices = -1;
 
-            FileInfo WorkplacePath = new FileInfo(MainDB.WorkspacePath);
+            FileInfo workspaceFile = new FileInfo(MainDB.WorkspacePath);
             // Drops the last four characters of the workspace file name, a dot and a three-letter
             // extension. For example, "site.abc" gives the folder "_site". A name shorter than
             // four characters throws.
-            DirectoryInfo Folder = new DirectoryInfo(WorkplacePath.DirectoryName + "\\_" + WorkplacePath.Name.Remove(WorkplacePath.Name.Length - 4));
+            DirectoryInfo Folder = new DirectoryInfo(workspaceFile.DirectoryName + "\\_" + workspaceFile.Name.Remove(workspaceFile.Name.Length - 4));
             Folder.CreateSubdirectory("AddressableConfig\\System");
-            // The trailing backslash matters. SearchAddClicked and UpdateAddFile strip a
-            // seven-character "System\" or "\System" from this path to reach the parent
-            // AddressableConfig folder.
-            Add.AddWorkplacePath = WorkplacePath.DirectoryName + "\\_" + WorkplacePath.Name.Remove(WorkplacePath.Name.Length - 4) + "\\AddressableConfig\\System\\";
+            // The trailing backslash matters. SearchAddClicked strips the seven-character
+            // "System\" from this path to reach the parent AddressableConfig folder.
+            Add.AddWorkplacePath = workspaceFile.DirectoryName + "\\_" + workspaceFile.Name.Remove(workspaceFile.Name.Length - 4) + "\\AddressableConfig\\System\\";
 
             // A stored config with the wrong slot count is replaced by fresh defaults, discarding
             // its files.
@@ -148,26 +147,19 @@ namespace CalneTia{
                 labelAddMark4M.Left = progressBarCapacityAdd.Left + (progressBarCapacityAdd.Size.Width) - LabelPosition;
                 labelAdd4M.Left = labelAddMark4M.Left - (labelAdd4M.Size.Width / 3);
 
-                DataGridViewTextBoxColumn columnType = (DataGridViewTextBoxColumn)dataGridViewAdd.Columns[0];
-                columnType.HeaderText = m_ResourceManager.GetString("Type");
-                DataGridViewTextBoxColumn columnFile = (DataGridViewTextBoxColumn)dataGridViewAdd.Columns[1];
-                columnFile.HeaderText = m_ResourceManager.GetString("File");
+                dataGridViewAdd.Columns[0].HeaderText = m_ResourceManager.GetString("Type");
+                dataGridViewAdd.Columns[1].HeaderText = m_ResourceManager.GetString("File");
 
                 DataGridViewTextBoxCell cellFile = (DataGridViewTextBoxCell)dataGridViewAdd.Rows[0].Cells[1];
                 if ((AddConfig.Files.Length > 0) && (AddConfig.Files[0].inputFilePath.Equals("DEFAULT")))
                     cellFile.Value = m_ResourceManager.GetString("DEFAULT");
 
-                DataGridViewImageColumn columnSearch = (DataGridViewImageColumn)dataGridViewAdd.Columns[2];
-                columnSearch.HeaderText = m_ResourceManager.GetString("Search");
-                DataGridViewImageColumn columnRecord = (DataGridViewImageColumn)dataGridViewAdd.Columns[3];
-                columnRecord.HeaderText = m_ResourceManager.GetString("Record");
-                DataGridViewTextBoxColumn columnDuration = (DataGridViewTextBoxColumn)dataGridViewAdd.Columns[4];
-                columnDuration.HeaderText = m_ResourceManager.GetString("Time");
-                DataGridViewCheckBoxColumn columnPlaytone = (DataGridViewCheckBoxColumn)dataGridViewAdd.Columns[5];
-                columnPlaytone.HeaderText = m_ResourceManager.GetString("Playtone");
+                dataGridViewAdd.Columns[2].HeaderText = m_ResourceManager.GetString("Search");
+                dataGridViewAdd.Columns[3].HeaderText = m_ResourceManager.GetString("Record");
+                dataGridViewAdd.Columns[4].HeaderText = m_ResourceManager.GetString("Time");
+                dataGridViewAdd.Columns[5].HeaderText = m_ResourceManager.GetString("Playtone");
 
-                DataGridViewComboBoxColumn columnRepeat = (DataGridViewComboBoxColumn)dataGridViewAdd.Columns[6];
-                columnRepeat.HeaderText = m_ResourceManager.GetString("Repeat");
+                dataGridViewAdd.Columns[6].HeaderText = m_ResourceManager.GetString("Repeat");
                 
                 // The combo items are rebuilt on every call so the localised "Infinite" text
                 // follows the language. The old selection is kept by its index, not its text,
@@ -203,12 +195,9 @@ namespace CalneTia{
                     else ComboCell.Value = ComboCell.Items[comboIndex];
                 }
 
-                columnPlaytone = (DataGridViewCheckBoxColumn)dataGridViewAdd.Columns[7];
-                columnPlaytone.HeaderText = m_ResourceManager.GetString("Encoded");
-                columnDuration = (DataGridViewTextBoxColumn)dataGridViewAdd.Columns[8];
-                columnDuration.HeaderText = m_ResourceManager.GetString("Total");
-                DataGridViewImageColumn columnConfigScreenshot = (DataGridViewImageColumn)dataGridViewAdd.Columns[9];
-                columnConfigScreenshot.HeaderText = m_ResourceManager.GetString("Play");
+                dataGridViewAdd.Columns[7].HeaderText = m_ResourceManager.GetString("Encoded");
+                dataGridViewAdd.Columns[8].HeaderText = m_ResourceManager.GetString("Total");
+                dataGridViewAdd.Columns[9].HeaderText = m_ResourceManager.GetString("Play");
 
                 buttonLoadAdd.Text = m_ResourceManager.GetString("ButtonLoad");
                 labelCapAdd.Text = m_ResourceManager.GetString("UsedSpace");
@@ -274,7 +263,7 @@ namespace CalneTia{
 
             // Both marks only make sense on a 4,000,000-byte scale, so they are hidden for smaller
             // memories.
-            if (AddConfig.MinMemSize < 4000000L)
+            if (AddConfig.MinMemSize < Constants.MaximumMemorySizeValue)
             {
                 labelAddMark500.Hide();
                 labelAdd500.Hide();
@@ -295,10 +284,10 @@ namespace CalneTia{
 
             // MinMemSize must not be zero. For example, 3,400,000 bytes of 4,000,000 gives 85,
             // which is orange, because red needs more than 85.
-            int porcentage = (int)((AddConfig.TotalSize * 100) / AddConfig.MinMemSize);
-            if (porcentage <= 100)
+            int percentage = (int)((AddConfig.TotalSize * 100) / AddConfig.MinMemSize);
+            if (percentage <= 100)
             {
-                progressBarCapacityAdd.Value = porcentage;
+                progressBarCapacityAdd.Value = percentage;
                 if (progressBarCapacityAdd.Value > 85)
                     labelPercentAdd.ForeColor = Color.Red;
                 else if (progressBarCapacityAdd.Value > 75)

@@ -88,7 +88,7 @@ namespace CalneTia {
             public bool HasBeenClicked;
             public int CheckedDevices = -1;
             /// <summary>
-            /// Six rows, matching the per-row cases 0 to 5 in recordedFileLocation.
+            /// Six rows, matching the per-row cases 0 to 5 in recordedAddFileLocation.
             /// </summary>
             public int MaxAddFiles = 6;
             public string AddWorkplacePath;
@@ -115,7 +115,7 @@ namespace CalneTia {
         #endregion
 
         //Recorded file callback
-        private void recordedFileLocation(String path, bool encoded, bool recorded) {
+        private void recordedAddFileLocation(String path, bool encoded, bool recorded) {
             AddConfig.Files[dataGridViewAdd.CurrentCell.RowIndex].inputFilePath = getRelativePath(Add.AddWorkplacePath, path);
             
             AddConfig.Files[dataGridViewAdd.CurrentCell.RowIndex].Encoded = encoded;
@@ -157,8 +157,7 @@ namespace CalneTia {
                 foreach(string dir in subDirs){
                     ClearAttributes(dir);
                 }
-                string[] files=null;
-                files = Directory.GetFiles(currentDir);
+                string[] files = Directory.GetFiles(currentDir);
                 foreach (string file in files){
                     File.SetAttributes(file, FileAttributes.Normal);
                 }  
@@ -202,7 +201,7 @@ namespace CalneTia {
 
         /* Checks if it is order to edit sound */
         private bool EditAddClicked() {
-            int i = 0;
+            int addressableCount = 0;
             if (dataGridViewAdd.CurrentCell.RowIndex == -1)
                 return false;
 
@@ -212,18 +211,18 @@ namespace CalneTia {
 
             foreach (DB.USBDevice device in MainDB.PluggedSounders) 
                 if (device.DeviceClass == "Addressable") 
-                    i++;
+                    addressableCount++;
 
             // With no addressable sounders plugged in, there is no device memory to limit against,
             // so the editor gets the maximum size.
-            if (i == 0) //If not Addressable sounders, set at maximum value
+            if (addressableCount == 0) //If not Addressable sounders, set at maximum value
                 AddConfig.MinMemSize = MaximumMemorySizeValue;
 
             #region Editing file
 
             Edit dlgEdit = new Edit(AddConfig.MinMemSize, AddConfig.Files[dataGridViewAdd.CurrentCell.RowIndex].Encoded);
             dlgEdit.LoadNewData(Add.AddWorkplacePath + AddConfig.Files[dataGridViewAdd.CurrentCell.RowIndex].inputFilePath, Add.AddWorkplacePath);
-            dlgEdit.RecordedFileLocation = new Edit.RecordedFile(recordedFileLocation);
+            dlgEdit.RecordedFileLocation = new Edit.RecordedFile(recordedAddFileLocation);
             dlgEdit.player = editForm.player;
             dlgEdit.Block = editForm.Block;
             dlgEdit.UnBlock = editForm.UnBlock;
@@ -388,21 +387,20 @@ namespace CalneTia {
         /// </summary>
         private bool SaveProject(bool asNewProject = false) {
             if (asNewProject || MainDB.WorkspacePath.Contains(Path.Combine("System", "Generic.xml"))) {
-                NameQuery pequery = new NameQuery(m_ResourceManager.GetString("ProjectName"), m_ResourceManager.GetString("OK"), m_ResourceManager.GetString("CANCEL"));// Name of the query, text of the first button, text of the second button
+                NameQuery projectNameQuery = new NameQuery(m_ResourceManager.GetString("ProjectName"), m_ResourceManager.GetString("OK"), m_ResourceManager.GetString("CANCEL"));// Name of the query, text of the first button, text of the second button
                 
-                pequery.setFileName = new NameQuery.SetFileName(GetProjectName);
-                bool done = false;
+                projectNameQuery.setFileName = new NameQuery.SetFileName(GetProjectName);
 
 
-                pequery.Show();
+                projectNameQuery.Show();
 
                 BlockAll();
 
-                while (!done && !pequery.IsDisposed) Application.DoEvents();
+                while (!projectNameQuery.IsDisposed) Application.DoEvents();
 
                 UnBlockAll();
 
-                if ((pequery == null) || (pequery.path.Equals(""))) {
+                if ((projectNameQuery == null) || (projectNameQuery.path.Equals(""))) {
                     WorkspacePATH = MainDB.WorkspacePath;
                     return false;
                 }
@@ -468,7 +466,6 @@ namespace CalneTia {
         /// its last digit. nFiles is written as given and is not checked against filelist.Count.
         /// </summary>
         public static void RecordConfigFile(String configFilename, String _VERSION, int _SILENCE_TONE, String _ID, int nFiles, ArrayList filelist) {
-            UnicodeEncoding UniCodeEnco = new UnicodeEncoding();
             FileStream fs;
             byte[] CR;
 
@@ -640,9 +637,9 @@ namespace CalneTia {
             if (Add.AllowUpdates) {
                 Add.HasBeenClicked = true;
                 if (e.KeyCode.Equals(Keys.Delete)) { //delete
-                    DialogResult Imbox = MessageBox.Show(m_ResourceManager.GetString("mDelete"), m_ResourceManager.GetString("Attention"), MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
+                    DialogResult result = MessageBox.Show(m_ResourceManager.GetString("mDelete"), m_ResourceManager.GetString("Attention"), MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
                     // After deleting, the total is recounted and the tab is reloaded.
-                    if (Imbox.Equals(DialogResult.OK)) {
+                    if (result.Equals(DialogResult.OK)) {
                         CleanAddRow(dataGridViewAdd.CurrentCell.RowIndex);
                         TotalAddCount();
                         Addressable_Load();
@@ -720,8 +717,8 @@ namespace CalneTia {
             //Stop playing music
             if (!MainPlayer.isStopAll)
                 MainPlayer.stopAll();
-            DialogResult Imbox = MessageBox.Show(m_ResourceManager.GetString("mDelete"), m_ResourceManager.GetString("Attention"), MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
-            if (Imbox.Equals(DialogResult.OK)) {
+            DialogResult result = MessageBox.Show(m_ResourceManager.GetString("mDelete"), m_ResourceManager.GetString("Attention"), MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
+            if (result.Equals(DialogResult.OK)) {
                 CleanAddRow(dataGridViewAdd.CurrentCell.RowIndex);
                 TotalAddCount();
             }

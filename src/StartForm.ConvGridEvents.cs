@@ -26,10 +26,10 @@ namespace CalneTia {
 			dataGridViewConv[4, Index].Value = GetLengthString(AudioFile.inputFileSize);
 			if (!(AudioFile.inputFilePath.Equals(""))) {
 				dataGridViewConv[5, Index].Value = AudioFile.PlayTone;
-				DataGridViewComboBoxCell typeColumn = (DataGridViewComboBoxCell)dataGridViewConv.Rows[Index].Cells[6];
+				DataGridViewComboBoxCell repeatCell = (DataGridViewComboBoxCell)dataGridViewConv.Rows[Index].Cells[6];
 				// Repeat is used as an index into the combo items, so it must be below
 				// Items.Count.
-				typeColumn.Value = typeColumn.Items[AudioFile.Repeat];
+				repeatCell.Value = repeatCell.Items[AudioFile.Repeat];
 				dataGridViewConv[7, Index].Value = AudioFile.Encoded;
 				// Only non-tone rows can show an encoded size. Otherwise Encoded is cleared on the
 				// item itself, and the input size is shown.
@@ -58,7 +58,7 @@ namespace CalneTia {
 				}
 				else {
 					AudioFile.inputFilePath = "DEFAULT";
-					dataGridViewConv[1, 0].Value = (string)m_ResourceManager.GetString("DEFAULT");
+					dataGridViewConv[1, 0].Value = m_ResourceManager.GetString("DEFAULT");
 					AudioFile.isToneMessage = false;
 					AudioFile.Encoded = false;
 				}
@@ -77,7 +77,7 @@ namespace CalneTia {
 				dataGridViewConv.AlternatingRowsDefaultCellStyle = rowAlternateStyle;
 				dataGridViewConv.Rows[0].DefaultCellStyle = rowStyle;
 
-				dataGridViewConv[0, 0].Value = (string)m_ResourceManager.GetString("Tone");
+				dataGridViewConv[0, 0].Value = m_ResourceManager.GetString("Tone");
 				dataGridViewConv[0, 0].ReadOnly = true;
 				dataGridViewConv[5, 0].Value = false;
 				dataGridViewConv[5, 0].ReadOnly = true;
@@ -89,8 +89,8 @@ namespace CalneTia {
 				
 			}
 			if ((Index == 1) || (Index == 2)) {
-				dataGridViewConv[0, 1].Value = (string)m_ResourceManager.GetString("ConvAlarm");
-				dataGridViewConv[0, 2].Value = (string)m_ResourceManager.GetString("ConvPreAlarm");
+				dataGridViewConv[0, 1].Value = m_ResourceManager.GetString("ConvAlarm");
+				dataGridViewConv[0, 2].Value = m_ResourceManager.GetString("ConvPreAlarm");
 			}
 		}
 
@@ -108,17 +108,17 @@ namespace CalneTia {
 			}
 		}
 
-		private void AuxiliaryConvPlay(DB.SounderConfig.SoundItem[] Addfiles, int i, string KEYCODE, Player.StoppedFile funcStop)
+		private void AuxiliaryConvPlay(DB.SounderConfig.SoundItem[] files, int i, string KEYCODE, Player.StoppedFile funcStop)
 		{
 
 			MainPlayer.AddStopFunc(funcStop, KEYCODE);
 			// Each message plays Repeat + 1 times. For example, Repeat 3 gives four passes, or
 			// eight files when the tone is prepended.
-			for (int ripits = 0; ripits < Addfiles[i].Repeat + 1; ripits++) {
+			for (int pass = 0; pass < files[i].Repeat + 1; pass++) {
 				MainPlayer.closePlay();
 				// When PlayTone is set, the file from row 0 plays before every pass of this row.
-				if (Addfiles[i].PlayTone) {
-					MainPlayer.play(Conv.ConvWorkplacePath + Addfiles[0].inputFilePath);
+				if (files[i].PlayTone) {
+					MainPlayer.play(Conv.ConvWorkplacePath + files[0].inputFilePath);
 					// This polls with DoEvents so the UI stays responsive. The loop returns as
 					// soon as stopAll is requested.
 					while (MainPlayer.getStatus().Equals("playing") && (!MainPlayer.isStopAll)) {
@@ -129,11 +129,11 @@ namespace CalneTia {
 					}
 				}
 				MainPlayer.closePlay();
-				if (Addfiles[i].Encoded) {
-					MainPlayer.play(Conv.ConvWorkplacePath + Addfiles[i].decodedFilePath);
+				if (files[i].Encoded) {
+					MainPlayer.play(Conv.ConvWorkplacePath + files[i].decodedFilePath);
 				}
 				else {
-					MainPlayer.play(Conv.ConvWorkplacePath + Addfiles[i].inputFilePath);
+					MainPlayer.play(Conv.ConvWorkplacePath + files[i].inputFilePath);
 				}
 				while (MainPlayer.getStatus().Equals("playing") && (!MainPlayer.isStopAll)) {
 					Application.DoEvents();
@@ -172,12 +172,12 @@ namespace CalneTia {
 			if (dataGridViewConv.CurrentCell.RowIndex == -1) {
 				return false;
 			}
-			DataGridViewComboBoxCell typeColumn = (DataGridViewComboBoxCell)dataGridViewConv.Rows[dataGridViewConv.CurrentCell.RowIndex].Cells[6];
+			DataGridViewComboBoxCell repeatCell = (DataGridViewComboBoxCell)dataGridViewConv.Rows[dataGridViewConv.CurrentCell.RowIndex].Cells[6];
 			// Repeat stores the index of the selected combo item, not its text.
-			for (short i = 0; i < typeColumn.Items.Count; i++) {
-				if (typeColumn.EditedFormattedValue.Equals(typeColumn.Items[i])) {
+			for (short i = 0; i < repeatCell.Items.Count; i++) {
+				if (repeatCell.EditedFormattedValue.Equals(repeatCell.Items[i])) {
 					ConvConfig.Files[dataGridViewConv.CurrentCell.RowIndex].Repeat = i;
-					typeColumn.Value = typeColumn.Items[i];
+					repeatCell.Value = repeatCell.Items[i];
 				}
 			}
 			FillConvDataGridRow(ConvConfig.Files[dataGridViewConv.CurrentCell.RowIndex], dataGridViewConv.CurrentCell.RowIndex);
@@ -222,80 +222,80 @@ namespace CalneTia {
 			// becomes "C:\Sounds\".
 			openFileDialog1.InitialDirectory = Conv.ConvWorkplacePath.Remove((Conv.ConvWorkplacePath.Length - "System\\".Length));
 			openFileDialog1.Filter = "Wav files (*.wav)|*.wav";
-			openFileDialog1.Title = (string)m_ResourceManager.GetString("Import");
+			openFileDialog1.Title = m_ResourceManager.GetString("Import");
 			if (openFileDialog1.ShowDialog() == DialogResult.OK) {
 				System.IO.FileInfo myFile = new System.IO.FileInfo(openFileDialog1.FileName);
 				if (myFile.Exists) {
 					if (!ValidWavFile(myFile.FullName, true)) {
 						return false;
 					}
-					string NuevaString = Conv.ConvWorkplacePath.Remove((Conv.ConvWorkplacePath.Length - "System\\".Length)) + myFile.Name;
+					string destPath = Conv.ConvWorkplacePath.Remove((Conv.ConvWorkplacePath.Length - "System\\".Length)) + myFile.Name;
 					// A file picked from the parent folder or from the workplace is not copied
 					// again. Only the tone-row amplification below can still apply to it.
-					if ((!myFile.FullName.Equals(NuevaString)) && (!myFile.FullName.Equals(Conv.ConvWorkplacePath + myFile.Name))) {
+					if ((!myFile.FullName.Equals(destPath)) && (!myFile.FullName.Equals(Conv.ConvWorkplacePath + myFile.Name))) {
 						bool overWriting = false;
-						if (FileExists(NuevaString)) {
-							DialogResult result = MessageBox.Show((string)m_ResourceManager.GetString("FileExists"), (string)m_ResourceManager.GetString("Attention"), MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation);
+						if (FileExists(destPath)) {
+							DialogResult result = MessageBox.Show(m_ResourceManager.GetString("FileExists"), m_ResourceManager.GetString("Attention"), MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation);
 							if (!result.Equals(DialogResult.OK)) {
 								return false;
 							}
 							overWriting = true;
 						}
-						myFile.CopyTo(NuevaString, true);
+						myFile.CopyTo(destPath, true);
 
-						short tmpNormalization = AudioDecoder.GetNormalization(NuevaString);
+						short tmpNormalization = AudioDecoder.GetNormalization(destPath);
 						if (dataGridViewConv.CurrentCell.RowIndex == 0) {
 							if (tmpNormalization != 0) {
-								AudioDecoder.NormalizeFile(NuevaString, tmpNormalization);
+								AudioDecoder.NormalizeFile(destPath, tmpNormalization);
 							}
 							// The tone row always ends up as USER_TONE.WAV, amplified by 300 from
 							// the normalised copy. The intermediate copy is deleted only when it
 							// did not replace a file that was already there.
-							AudioDecoder.FileAmplification(NuevaString, NuevaString.Remove(NuevaString.Length - myFile.Name.Length) + "USER_TONE.WAV", 300);
+							AudioDecoder.FileAmplification(destPath, destPath.Remove(destPath.Length - myFile.Name.Length) + "USER_TONE.WAV", 300);
 							if(!overWriting)
 							{
-								System.IO.FileInfo myFile_aux = new System.IO.FileInfo(NuevaString);
-								myFile_aux.Delete();
+								System.IO.FileInfo copiedFile = new System.IO.FileInfo(destPath);
+								copiedFile.Delete();
 							}
-							NuevaString = NuevaString.Remove(NuevaString.Length - myFile.Name.Length) + "USER_TONE.WAV";
+							destPath = destPath.Remove(destPath.Length - myFile.Name.Length) + "USER_TONE.WAV";
 						}
 						else {
 							// Outside the tone row, the copy in the parent folder is normalised
 							// only when GetNormalization reports more than 90.
 							if (tmpNormalization > 90) {
-								AudioDecoder.NormalizeFile(NuevaString, tmpNormalization); 
+								AudioDecoder.NormalizeFile(destPath, tmpNormalization); 
 							}
 						}
 					}
 					else {
 						// A file already in the parent folder or the workplace is itself the source.
-						NuevaString = myFile.FullName;
+						destPath = myFile.FullName;
 						// Picking USER_TONE.WAV itself for the tone row skips amplification, so an
 						// already amplified tone is not amplified a second time.
-						if ((dataGridViewConv.CurrentCell.RowIndex == 0) && (!myFile.FullName.Equals(NuevaString.Remove(NuevaString.Length - myFile.Name.Length) + "USER_TONE.WAV"))) {
-							short tmpNormalization = AudioDecoder.GetNormalization(NuevaString);
+						if ((dataGridViewConv.CurrentCell.RowIndex == 0) && (!myFile.FullName.Equals(destPath.Remove(destPath.Length - myFile.Name.Length) + "USER_TONE.WAV"))) {
+							short tmpNormalization = AudioDecoder.GetNormalization(destPath);
 							if (tmpNormalization != 99) {
-								AudioDecoder.NormalizeFile(NuevaString, tmpNormalization);
+								AudioDecoder.NormalizeFile(destPath, tmpNormalization);
 							}
 
-							AudioDecoder.FileAmplification(myFile.FullName, NuevaString.Remove(NuevaString.Length - myFile.Name.Length) + "USER_TONE.WAV", 300);
-							NuevaString = NuevaString.Remove(NuevaString.Length - myFile.Name.Length) + "USER_TONE.WAV";
+							AudioDecoder.FileAmplification(myFile.FullName, destPath.Remove(destPath.Length - myFile.Name.Length) + "USER_TONE.WAV", 300);
+							destPath = destPath.Remove(destPath.Length - myFile.Name.Length) + "USER_TONE.WAV";
 						}
 					}
-					System.IO.FileInfo myFileStream = new System.IO.FileInfo(NuevaString);
-					if (!NuevaString.Equals(Conv.ConvWorkplacePath + myFileStream.Name))
-						myFileStream.CopyTo(Conv.ConvWorkplacePath + myFileStream.Name, true);
-					NuevaString = Conv.ConvWorkplacePath + myFileStream.Name;
+					System.IO.FileInfo destFile = new System.IO.FileInfo(destPath);
+					if (!destPath.Equals(Conv.ConvWorkplacePath + destFile.Name))
+						destFile.CopyTo(Conv.ConvWorkplacePath + destFile.Name, true);
+					destPath = Conv.ConvWorkplacePath + destFile.Name;
 					// The copy in the workplace is normalised again unless GetNormalization
 					// reports 99. The tone file is skipped because it was prepared above.
-					if (dataGridViewConv.CurrentCell.RowIndex != 0 && !NuevaString.Contains("USER_TONE.WAV")) {
-						short tmpNormalization = AudioDecoder.GetNormalization(NuevaString);
+					if (dataGridViewConv.CurrentCell.RowIndex != 0 && !destPath.Contains("USER_TONE.WAV")) {
+						short tmpNormalization = AudioDecoder.GetNormalization(destPath);
 						if (tmpNormalization != 99) {
-							AudioDecoder.NormalizeFile(NuevaString, tmpNormalization);
+							AudioDecoder.NormalizeFile(destPath, tmpNormalization);
 						}
 					}
 
-					string PathFinal = getRelativePath(Conv.ConvWorkplacePath, NuevaString);
+					string PathFinal = getRelativePath(Conv.ConvWorkplacePath, destPath);
 					if (PathFinal.Equals("")) {
 						PathFinal = myFile.FullName;
 					}
@@ -366,7 +366,7 @@ namespace CalneTia {
 			// If the new file exceeds the total memory, the row is cleared and the total is
 			// counted again.
 			if (!TotalConvCount()) {
-				MessageBox.Show((string)m_ResourceManager.GetString("totalsizemessage"));
+				MessageBox.Show(m_ResourceManager.GetString("totalsizemessage"));
 				CleanConvRow(dataGridViewConv.CurrentCell.RowIndex);
 				TotalConvCount();
 			}
@@ -374,7 +374,7 @@ namespace CalneTia {
 
 		private bool EditConvClicked()
 		{
-			int conventonalcounter = 0;
+			int conventionalCount = 0;
 			if (dataGridViewConv.CurrentCell.RowIndex == -1) {
 				return false;
 			}
@@ -385,10 +385,10 @@ namespace CalneTia {
 
 			foreach (DB.USBDevice device in MainDB.PluggedSounders) {
 				if (device.DeviceClass == "Conventional") {
-					conventonalcounter++;
+					conventionalCount++;
 				}
 			}
-			if (conventonalcounter == 0) {
+			if (conventionalCount == 0) {
 				ConvConfig.MinMemSize = MaximumMemorySizeValue;
 			}
 			
@@ -425,7 +425,7 @@ namespace CalneTia {
 			if (((DataGridViewTextBoxCell)dataGridViewConv.Rows[dataGridViewConv.CurrentCell.RowIndex].Cells[1]).Value.Equals("")) {
 				return true;
 			}
-			DB.SounderConfig.SoundItem[] Addfiles = ConvConfig.Files;
+			DB.SounderConfig.SoundItem[] files = ConvConfig.Files;
 
 			// The play cell shows a stop icon during playback. ReplaceConvStringPlay, registered
 			// as the stop callback, restores the play icon.
@@ -433,16 +433,16 @@ namespace CalneTia {
 			((DataGridViewImageCell)dataGridViewConv.Rows[dataGridViewConv.CurrentCell.RowIndex].Cells[9]).Value = img;
 			// With Repeat 3, the whole sequence is started again for as long as the player still
 			// reports playing after a pass.
-			if (Addfiles[dataGridViewConv.CurrentCell.RowIndex].Repeat == 3) {
-				AuxiliaryConvPlay(Addfiles, dataGridViewConv.CurrentCell.RowIndex, "SINGLEBUTTON" + dataGridViewConv.CurrentCell.RowIndex.ToString(), ReplaceConvStringPlay);
+			if (files[dataGridViewConv.CurrentCell.RowIndex].Repeat == 3) {
+				AuxiliaryConvPlay(files, dataGridViewConv.CurrentCell.RowIndex, "SINGLEBUTTON" + dataGridViewConv.CurrentCell.RowIndex.ToString(), ReplaceConvStringPlay);
 				Application.DoEvents();
 				while (MainPlayer.IsPlaying()) {
-					AuxiliaryConvPlay(Addfiles, dataGridViewConv.CurrentCell.RowIndex, "SINGLEBUTTON" + dataGridViewConv.CurrentCell.RowIndex.ToString(), ReplaceConvStringPlay);
+					AuxiliaryConvPlay(files, dataGridViewConv.CurrentCell.RowIndex, "SINGLEBUTTON" + dataGridViewConv.CurrentCell.RowIndex.ToString(), ReplaceConvStringPlay);
 					Application.DoEvents();
 				}
 			}
 			else {
-				AuxiliaryConvPlay(Addfiles, dataGridViewConv.CurrentCell.RowIndex, "SINGLEBUTTON" + dataGridViewConv.CurrentCell.RowIndex.ToString(), ReplaceConvStringPlay);
+				AuxiliaryConvPlay(files, dataGridViewConv.CurrentCell.RowIndex, "SINGLEBUTTON" + dataGridViewConv.CurrentCell.RowIndex.ToString(), ReplaceConvStringPlay);
 			}
 			if (!MainPlayer.isStopAll)
 			{
@@ -481,7 +481,7 @@ namespace CalneTia {
 						Conv.AllowUpdates = false;
 						CleanConvRow(dataGridViewConv.CurrentCell.RowIndex);
 						ConvConfig.Files[dataGridViewConv.CurrentCell.RowIndex].inputFilePath = "DEFAULT";
-						dataGridViewConv[1, dataGridViewConv.CurrentCell.RowIndex].Value = (string)m_ResourceManager.GetString("DEFAULT");
+						dataGridViewConv[1, dataGridViewConv.CurrentCell.RowIndex].Value = m_ResourceManager.GetString("DEFAULT");
 						Conv.AllowUpdates = true;
 						return true;
 					}
@@ -491,8 +491,8 @@ namespace CalneTia {
 						return true;
 					}
 					try {
-						System.IO.FileInfo myFileStream = new System.IO.FileInfo(Conv.ConvWorkplacePath + ((string)(dataGridViewConv[1, dataGridViewConv.CurrentCell.RowIndex].Value)));
-						if (myFileStream.Exists) {
+						System.IO.FileInfo typedFile = new System.IO.FileInfo(Conv.ConvWorkplacePath + ((string)(dataGridViewConv[1, dataGridViewConv.CurrentCell.RowIndex].Value)));
+						if (typedFile.Exists) {
 							ConvConfig.Files[dataGridViewConv.CurrentCell.RowIndex].inputFilePath = ((string)(dataGridViewConv[1, dataGridViewConv.CurrentCell.RowIndex].Value));
 							UpdateConvFile(ConvConfig.Files[dataGridViewConv.CurrentCell.RowIndex], -1);
 							if (dataGridViewConv.CurrentCell.RowIndex == 0) {
@@ -524,7 +524,7 @@ namespace CalneTia {
 						// Updates are suspended so that removing the row and moving the selection
 						// do not re-enter this handler.
 						Conv.AllowUpdates = false;
-						MessageBox.Show(String.Format((string)m_ResourceManager.GetString("MaxFiles"), Conv.MAXCONVFILES.ToString()), (string)m_ResourceManager.GetString("Attention"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						MessageBox.Show(String.Format(m_ResourceManager.GetString("MaxFiles"), Conv.MAXCONVFILES.ToString()), m_ResourceManager.GetString("Attention"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						dataGridViewConv.EndEdit();
 						dataGridViewConv[0, 0].Selected = true;
 						convDataGridTableBindingSource.RemoveAt(this.uSBDeviceListDataSet_Conv.ConvDataGridTable.Rows.Count - 1); 
@@ -550,7 +550,7 @@ namespace CalneTia {
 						// forced back on and the sizes are recalculated.
 						if (!TotalConvCount())
 						{
-							MessageBox.Show((string)m_ResourceManager.GetString("totalsizemessage"));
+							MessageBox.Show(m_ResourceManager.GetString("totalsizemessage"));
 							ConvConfig.Files[dataGridViewConv.CurrentCell.RowIndex].Encoded = true;
 							dataGridViewConv.EndEdit();
 							dataGridViewConv[7, dataGridViewConv.CurrentCell.RowIndex].Value = true;
@@ -587,7 +587,7 @@ namespace CalneTia {
 							EncodedConvColumnSelected();
 							if (!TotalConvCount())
 							{
-								MessageBox.Show((string)m_ResourceManager.GetString("totalsizemessage"));
+								MessageBox.Show(m_ResourceManager.GetString("totalsizemessage"));
 								DeletedConvRow(dataGridViewConv.CurrentCell.RowIndex);
 								TotalConvCount();
 							}
@@ -617,7 +617,7 @@ namespace CalneTia {
 			if (Conv.AllowUpdates) {
 				Conv.HasBeenClicked = true;
 				if (e.KeyCode.Equals(Keys.Delete)) {
-					DialogResult result = MessageBox.Show((string)m_ResourceManager.GetString("mDelete"), (string)m_ResourceManager.GetString("Attention"), MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation);
+					DialogResult result = MessageBox.Show(m_ResourceManager.GetString("mDelete"), m_ResourceManager.GetString("Attention"), MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation);
 					if (result.Equals(DialogResult.OK)) {
 						DeletedConvRow(dataGridViewConv.CurrentCell.RowIndex);
 						TotalConvCount();
@@ -638,7 +638,7 @@ namespace CalneTia {
 				{
 					if (ConvConfig.Files.Length >= Conv.MAXCONVFILES)
 					{
-						MessageBox.Show(String.Format((string)m_ResourceManager.GetString("MaxFiles"), Conv.MAXCONVFILES.ToString()), (string)m_ResourceManager.GetString("Attention"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						MessageBox.Show(String.Format(m_ResourceManager.GetString("MaxFiles"), Conv.MAXCONVFILES.ToString()), m_ResourceManager.GetString("Attention"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						return;
 					}
 					AddConvRow();
@@ -701,7 +701,7 @@ namespace CalneTia {
 			{
 				MainPlayer.stopAll();
 			}
-			DialogResult result = MessageBox.Show((string)m_ResourceManager.GetString("mDelete"), (string)m_ResourceManager.GetString("Attention"), MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation);
+			DialogResult result = MessageBox.Show(m_ResourceManager.GetString("mDelete"), m_ResourceManager.GetString("Attention"), MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation);
 			if (result.Equals(DialogResult.OK)) {
 				DeletedConvRow(dataGridViewConv.CurrentCell.RowIndex);
 				TotalConvCount();

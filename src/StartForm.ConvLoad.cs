@@ -151,9 +151,9 @@ namespace CalneTia
         /// <param name="e"></param>
         private void generateINH32ToolStripMenuItem_Click( object sender, System.EventArgs e )
         {
-            DeviceList _Frm = new DeviceList();
-            _Frm.SetData = new DeviceList.Set_UID_VERSION_PATH( _Set_UID_VERSION_PATH );
-            _Frm.ShowDialog();
+            DeviceList deviceList = new DeviceList();
+            deviceList.SetData = new DeviceList.Set_UID_VERSION_PATH( _Set_UID_VERSION_PATH );
+            deviceList.ShowDialog();
         }
         /// <summary>
         /// Parses UID and sets the fileType for UID
@@ -187,7 +187,6 @@ namespace CalneTia
         /// <param name="filepath"></param>
         private void createIntelfile( string type, string configFilePath, string filepath )
         {
-            UnicodeEncoding encodingUnicode = new UnicodeEncoding();
             FileStream streamOutput = File.Create( filepath );
 
             // This file is the one LoadConvConfigFile or LoadAddConfigFile writes when called with
@@ -198,7 +197,7 @@ namespace CalneTia
             configStreamInput.Read( configBuffer, 0, iFilelen );
             configStreamInput.Close();
 
-            long address = fill_file( ( long ) 0, configBuffer, iFilelen, ref streamOutput );
+            long address = fill_file( 0, configBuffer, iFilelen, ref streamOutput );
             // The return value of fill_file is a byte count, so it is replaced by the fixed start
             // of the sound data. The config data starts at 0 and the sound data at 0x1000, so a
             // config longer than 0x1000 bytes would share addresses with the sound records.
@@ -680,8 +679,8 @@ namespace CalneTia
 		/// <param name="e"></param>
 		private void buttonLoadConv_Click( object sender, System.EventArgs e )
 		{
-			byte version = ( byte ) 0;
-            byte[] muestrasbuffer = new byte[ 256 ];
+			byte block = 0;
+            byte[] systemBuffer = new byte[ 256 ];
             timer1.Enabled = false;
 			buttonLoadConv.Enabled = false;
             Conv.AllowUpdates = false;
@@ -726,37 +725,37 @@ namespace CalneTia
                 {
                     if ( j < sysinfobuffer.Length )
                     {
-                        muestrasbuffer[ j ] = sysinfobuffer[ j ];
+                        systemBuffer[ j ] = sysinfobuffer[ j ];
                     }
                     else
                     {
-                        muestrasbuffer[ j ] = 0xFF;
+                        systemBuffer[ j ] = 0xFF;
                     }
                 }
-                version = 0;
+                block = 0;
                 byte[] TxCdcBuf = new byte[ 64 ];
                 byte[] RxCdcBuf = new byte[ 64 ];
-                byte[] packAdd = new byte[ 5 ];
-                byte cmd = 0;
-                byte offset = 0;
-                byte length = 0;
-                cmd=4;
-                packAdd[0]=Convert.ToByte('S');
-                packAdd[1]=Convert.ToByte('S');
-                packAdd[2]=Convert.ToByte('Y');
-                packAdd[3]=Convert.ToByte('S');
+                byte[] structKey = new byte[ 5 ];
+                byte keyLength = 0;
+                byte srcLength = 0;
+                byte destLength = 0;
+                keyLength=4;
+                structKey[0]=Convert.ToByte('S');
+                structKey[1]=Convert.ToByte('S');
+                structKey[2]=Convert.ToByte('Y');
+                structKey[3]=Convert.ToByte('S');
                 
                 // The dummy exchange comes before the ID query. A device that answers the query
-                // gets the block as command 4 tagged 'S','S','Y','S', with the fifth tag byte left
+                // gets the block under the 4-byte key 'S','S','Y','S', with the fifth key byte left
                 // at 0. Otherwise the block goes out through Transmitt with 5.
-                usbMainInterface.GFEProtocol_SendDummy(offset, ref TxCdcBuf, length, ref RxCdcBuf, deviceIndex);
-                if (usbMainInterface.GFEProtocol_GetID(offset, ref TxCdcBuf, length, ref RxCdcBuf, deviceIndex) )
+                usbMainInterface.GFEProtocol_SendDummy(srcLength, ref TxCdcBuf, destLength, ref RxCdcBuf, deviceIndex);
+                if (usbMainInterface.GFEProtocol_GetID(srcLength, ref TxCdcBuf, destLength, ref RxCdcBuf, deviceIndex) )
                 {
-                    usbMainInterface.GFEProtocol_SendDataStruct(  ref muestrasbuffer, muestrasbuffer.Length, ref packAdd, cmd, deviceIndex);
+                    usbMainInterface.GFEProtocol_SendDataStruct(  ref systemBuffer, systemBuffer.Length, ref structKey, keyLength, deviceIndex);
                 }
                 else 
                 {
-                    usbMainInterface.Transmitt(5, ref version, ref muestrasbuffer, muestrasbuffer.Length, deviceIndex);
+                    usbMainInterface.Transmitt(5, ref block, ref systemBuffer, systemBuffer.Length, deviceIndex);
                 }
 				Application.DoEvents();
 			}

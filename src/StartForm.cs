@@ -34,8 +34,8 @@ namespace CalneTia
         private Point oldPointDataGrid;
         private Size oldSizeDataGrid;
 
-        private long MaximumMemorySizeValue= 4000000;
-        private byte MaximumLanguages = 5;
+        private long MaximumMemorySizeValue= Constants.MaximumMemorySizeValue;
+        private byte MaximumLanguages = Constants.MaximumLanguages;
 
         private static Edit editForm;
 
@@ -327,7 +327,7 @@ namespace CalneTia
 
             // From here on, five language tabs and five languages are used whatever the version
             // table held.
-            MaximumLanguages = 5;
+            MaximumLanguages = Constants.MaximumLanguages;
             MainDB.Language = MaximumLanguages;
             MainDB.nLanguage = MaximumLanguages;
 
@@ -485,20 +485,19 @@ namespace CalneTia
             short num = 0;
             foreach (HidDevice _hidDevice in usbMainInterface.HidDeviceList)
             {
-                bool vRep = false;
+                bool duplicate = false;
 
                 for (int i = 0; i < tmpMainDB.PluggedSounders.Length; i++)
                 {
                     if (_hidDevice.DevicePath.Equals(tmpMainDB.PluggedSounders[i].USBPath))
                     {
-                        vRep = true;
+                        duplicate = true;
                     }
                 }
 
-                if (!vRep)
+                if (!duplicate)
                 {
-                    bool tmp = false;
-                    tmpMainDB.AddSounder(new DB.USBDevice(tmp, _hidDevice.DevicePath, _hidDevice.Attributes.VendorHexId, _hidDevice.Attributes.ProductHexId, "0", ref StructSounder, StructSounder.Length, num, programData));
+                    tmpMainDB.AddSounder(new DB.USBDevice(false, _hidDevice.DevicePath, _hidDevice.Attributes.VendorHexId, _hidDevice.Attributes.ProductHexId, "0", ref StructSounder, StructSounder.Length, num, programData));
                     // Unlike LoadUSB_DB, num advances only for new paths here. No device is
                     // queried in this scan, so the number only orders the temporary entries.
                     num++;
@@ -563,7 +562,7 @@ namespace CalneTia
             {
                 block_ID = 0;
 
-                bool vRep = false;
+                bool duplicate = false;
 
                 // A device path already added in this pass is skipped, so duplicates in
                 // HidDeviceList give one sounder.
@@ -571,17 +570,17 @@ namespace CalneTia
                 {
                     if (_hidDevice.DevicePath.Equals(MainDB.PluggedSounders[i].USBPath))
                     {
-                        vRep = true;
+                        duplicate = true;
                     }
                 }
 
-                if (!vRep)
+                if (!duplicate)
                 {
                     byte[] dummy_src_ptr = new byte[64];
                     byte[] dummy_dest_ptr = new byte[64];
                     byte dummy_src_len = 0;
                     byte dummy_dest_len = 0;
-                    bool tmp = true;
+                    bool check = true;
 
                     // Send a dummy packet
                     usbMainInterface.GFEProtocol_SendDummy(dummy_src_len, ref dummy_src_ptr, dummy_dest_len, ref dummy_dest_ptr, num);
@@ -594,8 +593,6 @@ namespace CalneTia
                         dummy_src_ptr[2] = 0x00;
                         dummy_dest_ptr[2] = 0x00;
 
-                        string test1 = System.Text.Encoding.UTF8.GetString(dummy_src_ptr, 0, (int)dummy_src_len);
-                        string test2 = System.Text.Encoding.UTF8.GetString(dummy_dest_ptr, 0, (int)dummy_dest_len);
 
                         // Load stored struct
                         usbMainInterface.QUANOMEXProtocol_GetDataStruct(ref sys_buff1, sys_buff1.Length, ref V2_Id, V2_Id.Length, num);
@@ -607,11 +604,11 @@ namespace CalneTia
                         {
                             if (_hidDevice.DevicePath.Equals((string)dataGridViewPlugged.Rows[i].Cells[5].EditedFormattedValue))
                             {
-                                tmp = (bool)dataGridViewPlugged.Rows[i].Cells[6].EditedFormattedValue;
+                                check = (bool)dataGridViewPlugged.Rows[i].Cells[6].EditedFormattedValue;
                             }
                         }
                         
-                        MainDB.AddSounder(new DB.USBDevice(tmp, _hidDevice.DevicePath, _hidDevice.Attributes.VendorHexId, _hidDevice.Attributes.ProductHexId, "0", ref sys_buff1, sys_buff1.Length, num, programData));
+                        MainDB.AddSounder(new DB.USBDevice(check, _hidDevice.DevicePath, _hidDevice.Attributes.VendorHexId, _hidDevice.Attributes.ProductHexId, "0", ref sys_buff1, sys_buff1.Length, num, programData));
 
 
                     }
@@ -624,11 +621,11 @@ namespace CalneTia
                         {
                             if (_hidDevice.DevicePath.Equals((string)dataGridViewPlugged.Rows[i].Cells[5].EditedFormattedValue))
                             {
-                                tmp = (bool)dataGridViewPlugged.Rows[i].Cells[6].EditedFormattedValue;
+                                check = (bool)dataGridViewPlugged.Rows[i].Cells[6].EditedFormattedValue;
                             }
                         }
                         
-                        MainDB.AddSounder(new DB.USBDevice(tmp, _hidDevice.DevicePath, _hidDevice.Attributes.VendorHexId, _hidDevice.Attributes.ProductHexId, "0", ref sys_buff1, sys_buff1.Length, num, programData));
+                        MainDB.AddSounder(new DB.USBDevice(check, _hidDevice.DevicePath, _hidDevice.Attributes.VendorHexId, _hidDevice.Attributes.ProductHexId, "0", ref sys_buff1, sys_buff1.Length, num, programData));
 
 
                     }
@@ -673,8 +670,8 @@ namespace CalneTia
         private void StartForm_Load(object sender, EventArgs e)
         {
             // The form is centred using its client size on the bounds of the screen that holds it.
-            Rectangle ee = Screen.GetBounds(Bounds);
-            Location = new Point(ee.X + ee.Width / 2 - ClientSize.Width / 2, ee.Y + ee.Height / 2 - ClientSize.Height / 2);
+            Rectangle screen = Screen.GetBounds(Bounds);
+            Location = new Point(screen.X + screen.Width / 2 - ClientSize.Width / 2, screen.Y + screen.Height / 2 - ClientSize.Height / 2);
 
 
             // A mismatch in either list resets both to empty configs, one per language. This
