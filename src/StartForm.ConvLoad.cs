@@ -510,8 +510,6 @@ namespace CalneTia
                 }
 			}
             dataGridViewConv.Enabled = true;
-            dataGridViewConv.Enabled = true;
-			DB newDB = new DB();
             DataGridViewCellStyle alterStyle = new DataGridViewCellStyle();
             alterStyle.BackColor = Color.FromArgb(237,243,254);
             USBDataGridView_Conv.AlternatingRowsDefaultCellStyle = alterStyle;
@@ -544,7 +542,7 @@ namespace CalneTia
                         {
                             if ( long.Parse( resource ) < ConvConfig.MinMemSize )
                             {
-                                ConvConfig.MinMemSize = long.Parse( m_ResourceManager.GetString( "Version" + _USB.DeviceVersion ) );
+                                ConvConfig.MinMemSize = long.Parse( resource );
                             }
                         }
                         else
@@ -974,8 +972,6 @@ namespace CalneTia
                 }
 			}
             dataGridViewAdd.Enabled = true;
-            dataGridViewAdd.Enabled = true;
-			DB newDB = new DB();
             DataGridViewCellStyle alterStyle = new DataGridViewCellStyle();
             alterStyle.BackColor = Color.FromArgb(237,243,254);
             USBDataGridView_Add.AlternatingRowsDefaultCellStyle = alterStyle;
@@ -1009,7 +1005,7 @@ namespace CalneTia
                         {
                             if ( long.Parse( resource ) < AddConfig.MinMemSize )
                             {
-                                AddConfig.MinMemSize = long.Parse( m_ResourceManager.GetString( "Version" + _USB.DeviceVersion ) );
+                                AddConfig.MinMemSize = long.Parse( resource );
                             }
                         }
                         else
