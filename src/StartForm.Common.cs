@@ -517,9 +517,6 @@ namespace CalneTia {
 
         #endregion
 
-        #region Unused methods
-        #endregion
-
         #region MyEvents
 
         /// <summary>

@@ -32,9 +32,9 @@ namespace CalneTia {
             {
                 // The settings are sent to every plugged sounder, whether or not DeviceCheck is
                 // set, before any addressable upload starts.
-                for (int i1 = 0;
-                    i1 < StartForm.MainDB.PluggedSounders.Length;
-                    ++i1) {
+                for (int deviceIndex = 0;
+                    deviceIndex < StartForm.MainDB.PluggedSounders.Length;
+                    ++deviceIndex) {
                     for (int index = 0;
                         index < StartForm.VersionsDB.VersionTable.Length;
                         ++index) {
@@ -42,9 +42,9 @@ namespace CalneTia {
                         // so entry 0 describes version 1. The load stops when that version's
                         // Memory is at or below the total size. Memory is divided by 1000 for
                         // display, so 4000000 shows as "4000 KBytes".
-                        if (Convert.ToInt32(StartForm.MainDB.PluggedSounders[i1].DeviceVersion, 16).Equals(index + 1) &&
+                        if (Convert.ToInt32(StartForm.MainDB.PluggedSounders[deviceIndex].DeviceVersion, 16).Equals(index + 1) &&
                             StartForm.VersionsDB.VersionTable[index].Memory <= StartForm.AddConfig.TotalSize) {
-                            MessageBox.Show(this.m_ResourceManager.GetString("DeviceID") + " " + StartForm.MainDB.PluggedSounders[i1].USBDeviceID.ToString() + " " + this.m_ResourceManager.GetString("MemoryExceeded") + " " + (StartForm.VersionsDB.VersionTable[index].Memory / 1000L).ToString() + " KBytes", this.m_ResourceManager.GetString("Attention"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            MessageBox.Show(this.m_ResourceManager.GetString("DeviceID") + " " + StartForm.MainDB.PluggedSounders[deviceIndex].USBDeviceID.ToString() + " " + this.m_ResourceManager.GetString("MemoryExceeded") + " " + (StartForm.VersionsDB.VersionTable[index].Memory / 1000L).ToString() + " KBytes", this.m_ResourceManager.GetString("Attention"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             this.buttonLoadAdd.Text = this.m_ResourceManager.GetString("ButtonLoad");
                             this.buttonLoadAdd.Enabled = true;
                             StartForm.Add.AllowUpdates = true;
@@ -77,11 +77,11 @@ namespace CalneTia {
                     // The dummy frame goes out before GetID on the same device index. The GetID
                     // result chooses between the keyed data-struct send and the plain Transmitt
                     // call with command 5.
-                    StartForm.usbMainInterface.GFEProtocol_SendDummy(srcLength, ref txBuffer, destLength, ref rxBuffer, i1);
-                    if (StartForm.usbMainInterface.GFEProtocol_GetID(srcLength, ref txBuffer, destLength, ref rxBuffer, i1))
-                        StartForm.usbMainInterface.GFEProtocol_SendDataStruct(ref systemBuffer, systemBuffer.Length, ref structKey, key_len, i1);
+                    StartForm.usbMainInterface.GFEProtocol_SendDummy(srcLength, ref txBuffer, destLength, ref rxBuffer, deviceIndex);
+                    if (StartForm.usbMainInterface.GFEProtocol_GetID(srcLength, ref txBuffer, destLength, ref rxBuffer, deviceIndex))
+                        StartForm.usbMainInterface.GFEProtocol_SendDataStruct(ref systemBuffer, systemBuffer.Length, ref structKey, key_len, deviceIndex);
                     else
-                        StartForm.usbMainInterface.Transmitt(5, ref block, ref systemBuffer, systemBuffer.Length, i1);
+                        StartForm.usbMainInterface.Transmitt(5, ref block, ref systemBuffer, systemBuffer.Length, deviceIndex);
                     Application.DoEvents();
                 }
             }

@@ -883,7 +883,7 @@ namespace CalneTia
                 ( ( DB.SounderConfig.SoundItem )files[ i ] ).ConfigByte1 |= ( ( byte )( ( ( DB.SounderConfig.SoundItem )files[ i ] ).Repeat  & 0x03 ));
 			}
             string configFileOutNameBin = Conv.ConvWorkplacePath + "\\configOUT" + USB_UID + ".cfg";
-            RecordConfigFile(configFileOutNameBin, _Version, (byte)0xFF, _UID, files.Count, files);
+            RecordConfigFile(configFileOutNameBin, _Version, 0xFF, _UID, files.Count, files);
 		}
 		
 		/// <summary>
