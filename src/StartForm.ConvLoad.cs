@@ -734,10 +734,9 @@ namespace CalneTia
                 byte[] TxCdcBuf = new byte[ 64 ];
                 byte[] RxCdcBuf = new byte[ 64 ];
                 byte[] structKey = new byte[ 5 ];
-                byte keyLength = 0;
+                byte keyLength = 4;
                 byte srcLength = 0;
                 byte destLength = 0;
-                keyLength=4;
                 structKey[0]=Convert.ToByte('S');
                 structKey[1]=Convert.ToByte('S');
                 structKey[2]=Convert.ToByte('Y');
